@@ -1,0 +1,6 @@
+using System;
+
+public interface IHaveExplosion
+{
+	Boolean HasExplosion {get; set;}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class BotFireTarget : MonoBehaviour {
+    public GameObject Bot;
+}
