@@ -1,0 +1,6 @@
+class Program
+{
+    static void Main(string[] args)
+    {
+    }
+}
