@@ -51,7 +51,7 @@ namespace PxAnim
                     key.yKey.pValueEnd = key.yKey.pValue;
                     key.zKey.pValueEnd = key.zKey.pValue;
                 }
-                base.UpadateKeys();
+                this.UpadateKeys();
                 key.UpdateDistance();
             }
 

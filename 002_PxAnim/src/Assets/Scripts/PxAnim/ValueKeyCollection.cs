@@ -101,7 +101,7 @@ namespace PxAnim {
                 }
             }
 
-            return index + 1;
+            return ( index == 0 && this[ 0 ].pTime > time ) ? 0 : index + 1;
         }
 
         protected internal virtual void UpadateKeys() {
