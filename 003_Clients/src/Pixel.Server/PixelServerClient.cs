@@ -44,13 +44,13 @@ namespace Pixel.Server
                     if (!Misc.CompareByteArrays(prevData, data))
                     {
                         prevData = data;
-                        OnDataReceived(data);
+                        lock (server) { OnDataReceived(data); }
                     }
                 }
                 Thread.Sleep(1);
                 x = IsTcpClientConnected(tcpCl);
             }
-            server.RaiseClientDisconnected(this);
+            lock (server) { server.RaiseClientDisconnected(this); }
         }
 
         private void DataSent(IAsyncResult iar)

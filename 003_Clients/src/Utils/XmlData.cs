@@ -46,7 +46,7 @@ namespace Pixel.Server.Utils
 			return res;
 		}
 		
-		public static string GetObjectXml(object data, int indent)
+		public static string GetObjectXml(object data, int indent = 0)
 		{
 			string ind = CreateInd(indent);
 			string nl = XmlData.nlStr;
@@ -132,7 +132,7 @@ namespace Pixel.Server.Utils
 			}
 			return res.ToArray();
 		}
-		public static string GetListXml(object[] objs, int indent)
+		public static string GetListXml(object[] objs, int indent = 0)
 		{
 			string nl = nlStr;
 			string ind = CreateInd(indent);

@@ -44,6 +44,15 @@ namespace Pixel.Server
         {
             RaiseLog(msg);
         }        
+
+        public void Listen(TcpListener listener)
+        {
+            while (true)
+            {
+                TcpClient tcpClient = listener.AcceptTcpClient();
+                lock (this) { clients.Add(new Clients.PixelServerDogFightClient(this, tcpClient)); }
+            }
+        }
     }
 
     public delegate void PixelServerClientEventHandler(PixelServerClientEventArgs e);    

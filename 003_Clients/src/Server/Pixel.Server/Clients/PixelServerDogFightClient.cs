@@ -286,7 +286,7 @@ namespace Pixel.Server.Clients
 
                                 if (des == null)
                                 {
-                                    player.game.destructibles.Add(new Data.Destructible(did));
+                                    player.game.destructibles.Add(new Data.Destructible(did, 0));
                                 }
                                 else
                                 {
@@ -557,6 +557,7 @@ namespace Pixel.Server.Clients
                         if (p.ID != player.ID)
                         {
                             string playerXml = Utils.XmlData.GetObjectXml(player);
+                            if (player.game.MasterPlayer == player) { player.game.MasterPlayer = p; p.client.Send(dataStr.GetCommand("player_setm", "1")); }
                             p.client.Send(dataStr.GetCommand("level_reme", playerXml));
                         }
                     }
@@ -565,7 +566,9 @@ namespace Pixel.Server.Clients
 
                     if (player.game.Players.Count == 0)
                     {
+                        player.game.MasterPlayer = null;
                         player.game.destructibles.Clear();
+                        player.game.movables.Clear();
                     }
                 }
 
@@ -622,9 +625,9 @@ namespace Pixel.Server.Clients
         public void DataLoad()
         {
             string path = Assembly.GetEntryAssembly().Location;
-            int index = path.LastIndexOf('\\');
+            int index = path.LastIndexOf(Path.DirectorySeparatorChar);
             path = path.Substring(0, index);
-            path += @"\DogFight_Data.xml";
+            path += Path.DirectorySeparatorChar + "DogFight_Data.xml";
 
             DataLoad(path);
         }
@@ -643,9 +646,9 @@ namespace Pixel.Server.Clients
         public void DataSave()
         {
             string path = Assembly.GetEntryAssembly().Location;
-            int index = path.LastIndexOf('\\');
+            int index = path.LastIndexOf(Path.DirectorySeparatorChar);
             path = path.Substring(0, index);
-            path += @"\DogFight_Data.xml";
+            path += Path.DirectorySeparatorChar + "DogFight_Data.xml";
 
             DataSave(path);
         }

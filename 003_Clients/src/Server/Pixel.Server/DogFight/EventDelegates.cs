@@ -1,6 +1,5 @@
 namespace Pixel.Server.Clients.DogFight
 {
-    public delegate void DogFightLogEventHandler(object sender, DogFightLogEventArgs e);
     public delegate void DogFightDataEventHandler(DogFightDataEventArgs e);
     public delegate void DogFightRawDataEventHandler(DogFightRawDataEventArgs e);
 }
