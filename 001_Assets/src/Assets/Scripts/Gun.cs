@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using BelmeLor.AppEngine;
 
 public class Gun : MonoBehaviour {
 	public event System.EventHandler GunFireEnd;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using BelmeLor.AppEngine;
 
 public class GyroTest : MonoBehaviour {
 	private GameObject infoText;

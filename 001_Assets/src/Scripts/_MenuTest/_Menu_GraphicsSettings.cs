@@ -1,5 +1,5 @@
 using UnityEngine;
-using _Menu;
+using static _Menu;
 using System.Collections.Generic;
 
 public class _Menu_GraphicsSettings: MonoBehaviour {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using _Menu;
+using static _Menu;
 
 public class _Menu_WithButtons: MonoBehaviour {
 	

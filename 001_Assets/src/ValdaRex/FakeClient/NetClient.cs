@@ -9,6 +9,7 @@ using Pixel.Server.Clients.DogFight.Data;
 using Pixel.Server.Clients.DogFight.Data.Requests;
 
 using ServerConv = Pixel.Server.Utils.Conv;
+using Vector3 = UnityEngine.Vector3;
 
 public class NetClient : MonoBehaviour {
      public delegate void NetClientDataLoaded(string dataName);
@@ -27,6 +28,8 @@ public class NetClient : MonoBehaviour {
 
      public string host = "game-server.example";
      public int port = 20222;
+
+     public enum ConnectionTarget { local }
 
      private int ActiveGameID = -1;
      private string ActiveLevelName = String.Empty;
@@ -140,7 +143,7 @@ public class NetClient : MonoBehaviour {
 
                          DogController dogControllergfo = Level.CurrentLevel.FindNetworkDogByID(PlIdgfo);
 
-                         if (dogControllergfo != null && gunIndgfo >= 0 && gunIndgfo < dogControllergfo._jetpack.Guns.Length) {
+                         if (dogControllergfo != null && gunIndgfo >= 0 && gunIndgfo < dogControllergfo._jetpack.Guns.Count) {
                               dogControllergfo._jetpack.Guns[gunIndgfo].RaiseGunFireEnded(true);
                          }
                          #endregion
@@ -237,7 +240,7 @@ public class NetClient : MonoBehaviour {
                               XmlNode destrs = xdocp2.FirstChild["desobjs"];
 
                               foreach (XmlNode desnode in destrs.ChildNodes) {
-                                   Destructible des = new Destructible(Convert.ToInt32(desnode.Attributes["id"].Value), Convert.ToInt32(desnode.Attributes["h"].Value));
+                                   Pixel.Server.Clients.DogFight.Data.Destructible des = new Pixel.Server.Clients.DogFight.Data.Destructible(Convert.ToInt32(desnode.Attributes["id"].Value), Convert.ToInt32(desnode.Attributes["h"].Value));
                                    DogFight.Current.destructibles.Add(des);
                               }
                               #endregion
@@ -530,7 +533,15 @@ public class NetClient : MonoBehaviour {
           Connect(4);
      }
 
+     public void Connect(ConnectionTarget target) {
+          Connect("localhost", 4);
+     }
+
      public void Connect(int waitSeconds) {
+          Connect(host, waitSeconds);
+     }
+
+     private void Connect(string toHost, int waitSeconds) {
           if (!isOffline) return;
 
           try {
@@ -539,7 +550,7 @@ public class NetClient : MonoBehaviour {
                     client = null;
                     isOffline = true;
                }
-               client = DogFightClient.Connect(host, port, waitSeconds);
+               client = DogFightClient.Connect(toHost, port, waitSeconds);
                client.Disconnected += new EventHandler(client_Disconnected);
                client.DogFightDataReceived += new DogFightDataEventHandler(client_DogFightDataReceived);
 

@@ -20,6 +20,8 @@ namespace AssemblyCSharp {
 
         public static int DifficultyCount = 3;
 
+        public enum Levels { Hard, Harder, Insane }
+
 
         public float health;
         public float shield;
@@ -38,6 +40,11 @@ namespace AssemblyCSharp {
                     return "Insane";
             }
             return "Hard";
+        }
+
+        public static String GetDifficultyName(Levels level)
+        {
+            return GetDifficultyName((int)level);
         }
 
         public static Difficulty GetDifficulty(int level)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Pixel.Server.Clients;
 using Pixel.Server.Clients.DogFight.Data.Requests;
-using Pixel.Server.Clients.DogFight.Data.Responses;
 
 public class SaveTest : MonoBehaviour
 {

@@ -69,7 +69,7 @@ public class ProjectileShrapnel : MonoBehaviour
                 {
                     float time = Convert.ToSingle(parts[0]);
                     float value = Convert.ToSingle(parts[1]);
-                    alphaAnim.Keys.Add(new ValueKey(value, time));
+                    alphaAnim.Keys.Add(new PxAnim.ValueKey(value, time));
                 }
             }
             hasAlphaAnim = true;
@@ -90,7 +90,7 @@ public class ProjectileShrapnel : MonoBehaviour
                 {
                     float time = Convert.ToSingle(parts[0]);
                     float value = Convert.ToSingle(parts[1]);
-                    scaleAnim.Keys.Add(new ValueKey(value, time));
+                    scaleAnim.Keys.Add(new PxAnim.ValueKey(value, time));
                 }
             }
             hasScaleAnim = true;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using _Menu;
+using static _Menu;
 
 public class _Menu_Main: MonoBehaviour {
 	

@@ -1,5 +1,5 @@
 using UnityEngine;
-using _Menu;
+using static _Menu;
 using Pixel.Server.Clients.DogFight.Data;
 using System.Collections.Generic;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using _Menu;
+using static _Menu;
 
 public class _Menu_Settings : MonoBehaviour {
 	

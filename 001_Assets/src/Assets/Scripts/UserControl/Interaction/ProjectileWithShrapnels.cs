@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Pixel.Server.Clients.DogFight.Data.Responses;
 
 public class ProjectileWithShrapnels : MonoBehaviour
 {

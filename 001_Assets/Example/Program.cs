@@ -1,0 +1,5 @@
+// Placeholder until the example issue writes this program.
+class Program
+{
+	static void Main() { }
+}
