@@ -1,8 +1,5 @@
 extern alias Game;
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using AnimatedMaterial = Game::AnimatedMaterial;
@@ -12,49 +9,17 @@ using Explosion = Game::Explosion;
 using GameConsole = Game::Console;
 using Level = Game::Level;
 using MusicPlayer = Game::MusicPlayer;
-using NetClient = Game::NetClient;
 
 namespace Tests
 {
-    // Assembly-CSharp is referenced as "Game" (extern alias): its global types (Path, Conv, ValueKey...) would hide others.
     // The first scene's manager (DogFight, with NetClient and the music player on its object) on the stand-in.
     [Collection("Game")]
-    public class GameTests : IDisposable
+    public class GameTests : GameTestBase
     {
-        readonly string oldDataPath = Application.dataPath;
-        readonly string dir = Directory.CreateTempSubdirectory("dogfight").FullName;
-
-        public GameTests() { Application.dataPath = dir; }
-
-        public void Dispose()
-        {
-            ResetStatics();
-            Application.dataPath = oldDataPath;
-            Directory.Delete(dir, true);
-        }
-
-        static void ResetStatics()
-        {
-            DogFight.Current = null; DogFight.Data = null; DogFight.IsInit = false;
-            DogFight.CurrentMusic = null; DogFight.netClient = null; Level.CurrentLevel = null;
-        }
-
-        // As the host starts the first scene: one object with DogFight, NetClient and the music player, then Start.
-        static DogFight StartScene()
-        {
-            GameObject go = new GameObject("DogFight_Init");
-            DogFight df = go.AddComponent<DogFight>();
-            go.AddComponent<NetClient>();
-            go.AddComponent<AudioSource>();
-            go.AddComponent<MusicPlayer>().Songs = new[] { new AudioClip(), new AudioClip(), new AudioClip() };
-            go.SendMessage("Start");
-            return df;
-        }
-
         [Fact]
         public void Start_LoadsDefaultsThenSettingsSavedByDoSaveData()
         {
-            DogFight df = StartScene();
+            DogFight df = GameScene.Start();
             Assert.True(DogFight.IsInit);
             Assert.Same(df, DogFight.Current);
             Assert.Equal("Player", DogFight.Data.PlayerName);
@@ -66,9 +31,9 @@ namespace Tests
             DogFight.Data.AccelerationMaxX = 3;
             DogFight.Data.MusicEnabled = false;
             df.DoSaveData();
-            ResetStatics();
+            GameScene.Reset();
 
-            df = StartScene();
+            df = GameScene.Start();
             Assert.Equal("Rex", DogFight.Data.PlayerName);
             Assert.Equal(2, df.difficultyLevel);
             Assert.Equal(4f, DogFight.Data.accRange().x);
@@ -78,7 +43,7 @@ namespace Tests
         [Fact]
         public void CurrentDifficulty_FollowsDifficultyLevel()
         {
-            DogFight df = StartScene();
+            DogFight df = GameScene.Start();
             float[] shields = { 0, 50, 100 };
             for (int i = 0; i < 3; i++)
             {
@@ -98,7 +63,7 @@ namespace Tests
         [Fact]
         public void CreateExplosion_HurtsDogsInsideTheBlastRadiusOnly()
         {
-            DogFight df = StartScene();
+            DogFight df = GameScene.Start();
             GameObject prefab = new GameObject("Explosion");
             prefab.AddComponent<AudioSource>();
             Explosion explosion = prefab.AddComponent<Explosion>();
@@ -113,7 +78,7 @@ namespace Tests
             Level.CurrentLevel = level;
             level.playerController = Dog(new Vector3(100, 0, 0));
             DogController near = Dog(new Vector3(12, 0, 0)), far = Dog(new Vector3(15, 0, 0));
-            ((List<DogController>)typeof(Level).GetField("Enemies", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(level)).AddRange(new[] { near, far });
+            level.Enemies.AddRange(new[] { near, far });
 
             df.CreateExplosion(0, new Vector3(10, 0, 0), new Vector3(1, 1, 1), 4, 50);
 
@@ -126,7 +91,7 @@ namespace Tests
         [Fact]
         public void ExecuteCommand_ShowsAndSetsSettingsAndAnswersUnknown()
         {
-            DogFight df = StartScene();
+            DogFight df = GameScene.Start();
             GameObject go = new GameObject("Console");
             GameConsole console = go.AddComponent<GameConsole>();
             console.ConsoleText = go.AddComponent<GUIText>();
@@ -141,7 +106,7 @@ namespace Tests
         [Fact]
         public void MusicPlayer_PlayNextFollowsThePlaylistAndWraps()
         {
-            StartScene();
+            GameScene.Start();
             MusicPlayer music = DogFight.CurrentMusic;
             music.PlaylistCSV = "2,0,1";
             int[] played = new int[4];
