@@ -42,7 +42,7 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 			switch(g.name)
 			{
 			case "01_RenderingResolution":
-				DogFight.Data.RenderingResolution = (int)g.val;
+				DogFight.Data.RenderingResolution = System.Convert.ToInt32(g.val);
 				break;
 			case "02_DrawDistance":
 				DogFight.Data.QualityDrawDistance = System.Convert.ToInt32(g.val);
