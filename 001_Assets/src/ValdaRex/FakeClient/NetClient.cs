@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 using Pixel.Server.Utils;
@@ -156,7 +157,7 @@ public class NetClient : MonoBehaviour {
                          xdocp2_3.LoadXml(command.Args);
 
                          int PlId = Convert.ToInt32(xdocp2_3.FirstChild.Attributes["plid"].Value);
-                         float prVel = Convert.ToSingle(xdocp2_3.FirstChild.Attributes["v"].Value.Replace("- ", "-").Replace(',', '.'));
+                         float prVel = Convert.ToSingle(xdocp2_3.FirstChild.Attributes["v"].Value.Replace("- ", "-").Replace(',', '.'), CultureInfo.InvariantCulture);
                          int gunInd = Convert.ToInt32(xdocp2_3.FirstChild.Attributes["gi"].Value);
 
                          Vector3 stPos = GetVectorFromXMLNode(xdocp2_3.FirstChild["pos"]);
@@ -294,7 +295,7 @@ public class NetClient : MonoBehaviour {
                          #endregion
                          break;
                }
-          } else if (e.pFragType == DogFightDataStream.DataFragmentType.Data) {
+          } else if (e.pFragType == DogFightDataStream.DataFragmentType.XmlList) {
                if (e.pDataType.Name == "Game") {
                     object[] games = (object[])e.pDataObj;
 
@@ -304,7 +305,7 @@ public class NetClient : MonoBehaviour {
                     }
 
                     RaiseDataLoaded("games");
-               } else if (e.pDataType.Name == "GamePlayers") {
+               } else if (e.pDataType.Name == "Player") {
                     object[] players = (object[])e.pDataObj;
 
                     gamePlayers.Clear();
@@ -336,7 +337,7 @@ public class NetClient : MonoBehaviour {
      public void SendMovableDestroyed(int mvid) {
           if (isOffline) return;
 
-          client.Command("mv_des", mvid.ToString());
+          client.Command("mvb_des", mvid.ToString());
      }
 
      public void SendMoveableState(byte[] movableData) {
@@ -345,10 +346,13 @@ public class NetClient : MonoBehaviour {
           List<byte> msgData = new List<byte>();
           msgData.AddRange(BitConverter.GetBytes(1));
           msgData.AddRange(movableData);
+          SendMoveablesState(msgData.ToArray());
      }
 
      public void SendMoveablesState(byte[] movableData) {
           if (isOffline) return;
+
+          client.Command("movs_states", ServerConv.ByteArrayToString(movableData));
      }
 
      public void SendPlayerHealthChanged(int health) {
@@ -387,20 +391,20 @@ public class NetClient : MonoBehaviour {
      }
 
      public static Vector3 GetVectorFromXMLNode(XmlNode vxm) {
-          Vector3 vc = new Vector3(Convert.ToSingle(vxm.Attributes["x"].Value), Convert.ToSingle(vxm.Attributes["y"].Value), Convert.ToSingle(vxm.Attributes["z"].Value));
+          Vector3 vc = new Vector3(Convert.ToSingle(vxm.Attributes["x"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["y"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["z"].Value, CultureInfo.InvariantCulture));
 
           return vc;
      }
 
      public static string GetVectorXML(string tagName, Vector3 vec) {
           string res = "<" + tagName + " x=\"";
-          res += vec.x.ToString("n3");
+          res += vec.x.ToString("F3", CultureInfo.InvariantCulture);
 
           res += "\" y=\"";
-          res += vec.y.ToString("n3");
+          res += vec.y.ToString("F3", CultureInfo.InvariantCulture);
 
           res += "\" z=\"";
-          res += vec.z.ToString("n3");
+          res += vec.z.ToString("F3", CultureInfo.InvariantCulture);
 
           res += "\" />";
 
@@ -421,7 +425,7 @@ public class NetClient : MonoBehaviour {
      public void SendGunFire(Vector3 stPos, Vector3 dir, float vel, int gunIndex) {
           if (isOffline) return;
 
-          string data = "<gf plid=\"" + Level.CurrentLevel.playerController.playerID + "\"" + " gi=\"" + gunIndex + "\" v=\"" + vel.ToString("n3") + "\">";
+          string data = "<gf plid=\"" + Level.CurrentLevel.playerController.playerID + "\"" + " gi=\"" + gunIndex + "\" v=\"" + vel.ToString("F3", CultureInfo.InvariantCulture) + "\">";
           data += GetVectorXML("pos", stPos);
           data += GetVectorXML("dir", dir);
           data += "</gf>";

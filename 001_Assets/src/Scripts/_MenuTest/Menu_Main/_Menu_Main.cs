@@ -23,7 +23,7 @@ public class _Menu_Main: MonoBehaviour {
 	
 	void OnNetClientConnectionStateChanged(object sender, System.EventArgs e)
 	{
-		multiplayerButton.Enabled = !DogFight.netClient.IsOffline;
+		multiplayerButton.IsEnabled = !DogFight.netClient.IsOffline;
 	}
 	
 	// Use this for initialization
@@ -34,7 +34,7 @@ public class _Menu_Main: MonoBehaviour {
 		{
 			DogFight.netClient.Connect(NetClient.ConnectionTarget.local);
 		}
-		multiplayerButton.Enabled = !DogFight.netClient.IsOffline;
+		multiplayerButton.Enabled = multiplayerButton.IsEnabled = !DogFight.netClient.IsOffline;
 		reconnectTime = Time.time;
 	}
 }

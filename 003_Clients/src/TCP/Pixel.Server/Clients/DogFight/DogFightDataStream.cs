@@ -92,6 +92,9 @@ namespace Pixel.Server.Clients.DogFight
                             object[] dataArr = XmlData.ListFromXml(typeof(Data.Game), xmlListStrData[1]);
                             dataHandler(new DogFightDataEventArgs(fragType, null, dataArr,typeof(Data.Game)));
                             break;
+                        case "GamePlayers":
+                            dataHandler(new DogFightDataEventArgs(fragType, null, XmlData.ListFromXml(typeof(Data.Player), xmlListStrData[1]), typeof(Data.Player)));
+                            break;
                     }
                     break;
             }
