@@ -69,7 +69,6 @@ namespace Tests
     public class TestClient : DogFightClient
     {
         public int Id;
-        public string Raw = "";
         readonly List<DogFightDataStream.Data_Command> cmds = new List<DogFightDataStream.Data_Command>();
         readonly List<object[]> lists = new List<object[]>();
 
@@ -80,8 +79,6 @@ namespace Tests
                 if (e.pDataObj is DogFightDataStream.Data_Command c) cmds.Add(c); else lists.Add((object[])e.pDataObj);
             };
         }
-
-        protected override void OnDataReceived(byte[] data) { Raw += Conv.ByteArrayToString(data); base.OnDataReceived(data); }
 
         public T Until<T>(string what, Func<T> probe) where T : class
         {

@@ -70,9 +70,8 @@ namespace Tests
             Assert.Equal("<join_game status=\"done\" respawn_index=\"0\" is_master=\"1\"><desobjs></desobjs></join_game>", Join(a, "A"));
             Assert.Contains("is_master=\"0\"", Join(b, "B"));
 
-            b.Command("get_game_players", "1"); // a list DogFightClient doesn't raise: read the raw answer
-            string pl = b.Until("GamePlayers", () => b.Raw.Contains("</gplayers>") ? b.Raw : null);
-            Assert.Matches("GamePlayers\u001b\u0003<gplayers gid=\"1\">.*<Name>A</Name>.*<Name>B</Name>", pl.Replace("\r\n", ""));
+            b.Command("get_game_players", "1");
+            Assert.Equal(new[] { "A", "B" }, Array.ConvertAll(b.WaitList(), p => ((Player)p).Name));
 
             a.Command("get_game_stats", "1");
             string st = a.Wait("game_stats");
