@@ -246,9 +246,10 @@ namespace UnityEngine
 			set { if (go != null) go.name = value; else base.name = value; }
 		}
 
-		// A component made with `new` has no GameObject until it is attached.
+		// A component made with `new` has no GameObject until it is attached; a destroyed one keeps its Transform
+		// (Unity destroys at the end of the frame, and the game reads the placement of what it has just destroyed).
 		public GameObject gameObject { get { return go; } }
-		public Transform transform { get { return go == null ? null : go.transform; } }
+		public Transform transform { get { return (object)go == null ? null : go.transform; } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }

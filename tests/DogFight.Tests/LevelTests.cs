@@ -1,0 +1,252 @@
+extern alias Game;
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Bullet = Game::Bullet;
+using Destructible = Game::Destructible;
+using Difficulty = Game::AssemblyCSharp.Difficulty;
+using DogController = Game::DogController;
+using DogFight = Game::DogFight;
+using Level = Game::Level;
+using Misc = Game::Misc;
+using PickupItem = Game::PickupItem;
+using Team = Game::Team;
+
+namespace Tests
+{
+    // The single-player level on the stand-in, its scene built by LevelScene.
+    [Collection("Game")]
+    public class LevelTests : LevelTestBase
+    {
+        static Collider Body(DogController dog) { return dog.dogObject.transform.Find("Body").gameObject.collider; }
+
+        static Bullet Shoot(LevelScene s, DogController dog)
+        {
+            dog.SetFireGuns(true);
+            for (int i = 0; i < 20 && dog._jetpack.Guns[0].Projectiles.Count == 0; i++) s.Frame();
+            return dog._jetpack.Guns[0].Projectiles[0].GetComponent<Bullet>();
+        }
+
+        [Fact]
+        public void SinglePlayerLevel_StartsAndTeamsSpawnBotsByDifficulty()
+        {
+            LevelScene s = LevelScene.Start(sc => sc.DogFight.difficultyLevel = 2, 1, 2);
+            Assert.Same(s.Level, Level.CurrentLevel);
+            Assert.True(s.Player.IsPlayer);
+            Assert.Equal(s.Teams, s.Level.Teams);
+            Assert.Equal(4, s.Level.RespawnObjects.Count);
+            Assert.Equal(new[] { s.Player }, s.Teams[0].ActivePlayers);
+
+            s.Frame();
+            Assert.Single(s.Teams[1].ActivePlayers);
+            s.Frame(0.5f, 3);
+            Assert.Single(s.Teams[1].ActivePlayers);
+            s.Frame(0.5f, 2);
+            Assert.Equal(2, s.Teams[1].ActivePlayers.Count);
+            s.Frame();
+            Assert.Empty(s.Teams[0].ActivePlayers.Skip(1));
+            Assert.Equal(s.Teams[1].ActivePlayers, s.Level.Enemies);
+            Assert.Equal(2, s.Player.targets.Count);
+            Difficulty dif = Difficulty.GetDifficulty(2);
+            foreach (DogController bot in s.Level.Enemies)
+            {
+                Assert.Equal(new[] { dif.health, dif.shield, dif.maxSpeed }, new[] { bot.Health, bot.Shield, bot.maxSpeed });
+                Assert.Same(s.Teams[1], bot.team);
+                Assert.NotNull(bot._jetpack);
+            }
+        }
+
+        [Fact]
+        public void Dog_ThrottleEasesTurnsAndMovesTheRigidbody()
+        {
+            LevelScene s = LevelScene.Start(1, 0);
+            Input.mousePosition = new Vector3(Screen.width * 0.75f, Screen.height * 0.5f, 0);
+            s.Player.Throttle = 3;
+            Assert.Equal(1f, s.Player.wantedThrottle);
+            s.Frame(0.1f, 10);
+            Assert.InRange(s.Player.Throttle, 0.29f, 0.31f);
+            Vector3 fwd = s.Player.transform.forward;
+            Assert.True(fwd.x > 0.1f && fwd.z > 0, "turned right: " + fwd);
+            Assert.True(s.Player.rigidbody.position.z > 0.1f && s.Player.rigidbody.velocity.magnitude > 0);
+            s.Player.Throttle = 0;
+            s.Frame(0.1f, 15);
+            Assert.Equal(0f, s.Player.Throttle);
+        }
+
+        [Fact]
+        public void Hit_TakesShieldThenHealth_KillScoresRespawnsPlayerAndRemovesBot()
+        {
+            LevelScene s = LevelScene.Start(1, 1);
+            s.Frame(0.1f, 2);
+            DogController bot = s.Teams[1].ActivePlayers[0];
+
+            s.Player.AddShield(30);
+            s.Player.Hit(null, 20);
+            Assert.Equal(new[] { 100f, 10f }, new[] { s.Player.Health, s.Player.Shield });
+            s.Player.Hit(null, 30);
+            Assert.Equal(new[] { 80f, 0f }, new[] { s.Player.Health, s.Player.Shield });
+            Assert.Equal(80f, s.Gui.health.Health);
+
+            // the bot, close behind the player's back, fires at it
+            bot.rigidbody.position = new Vector3(0, 0, -8);
+            Bullet bullet = Shoot(s, bot);
+            Assert.Same(bot, bullet.ownerDogController);
+            Assert.True(Vector3.Distance(bullet.transform.position, bot.rigidbody.position) < 1, "fired from the bot's gun");
+            s.Player.Health = 5;
+            LevelScene.Call(bullet, "OnTriggerEnter", Body(s.Player));
+            Assert.Equal(1, s.Teams[1].Score);
+            Assert.Equal(100f, s.Player.Health);
+            Assert.Contains(s.Player.rigidbody.position, LevelScene.RespawnPositions);
+            Assert.Equal(100f, s.Player.Hit(null, 50)); // just respawned: not hurt
+
+            bullet = Shoot(s, s.Player);
+            bot.Health = 5;
+            LevelScene.Call(bullet, "OnTriggerEnter", Body(bot));
+            Assert.Equal(1, s.Teams[0].Score);
+            Assert.True(bot == null);
+            Assert.Empty(s.Teams[1].ActivePlayers);
+            s.Frame();
+            Assert.Contains("Team0: </color><b><color=lime>1<", s.Gui.guiScore.scoreTextString);
+            s.Frame(0.5f, 5);
+            Assert.Single(s.Teams[1].ActivePlayers);
+        }
+
+        [Fact]
+        public void Weapons_InventoryNextWeaponFireIntervalAndEmptyGunDropped()
+        {
+            LevelScene s = LevelScene.Start(1, 0);
+            Func<string> gun = () => s.Player._jetpack.Guns[0].GunName;
+            Assert.Equal("Gun_00", gun());
+            s.Player.AddGunToInventory(1, 4);
+            s.Player.AddGunToInventory(2, 10);
+            s.Player.AddGunToInventory(2, 5);
+            Assert.Equal("Gun_02", gun());
+            Assert.Equal(new[] { -1, 4, 15 }, s.Player.inventoryItems.Select(i => i.ammo));
+            s.Player.NextWeapon();
+            Assert.Equal("Gun_00", gun());
+            s.Player.NextWeapon();
+            Assert.Equal("Gun_01", gun());
+
+            // two guns fire every 0.25 s: 4 shots and the 4 rounds are gone, so gun 1 is dropped for gun 0
+            s.Player.SetFireGuns(true);
+            s.Frame(0.1f, 4);
+            Assert.Equal("Gun_00", gun());
+            Assert.Equal(new[] { 0, 2 }, s.Player.inventoryItems.Select(i => i.gunIndex));
+            s.Frame(0.1f, 10);
+            Assert.All(s.Player._jetpack.Guns, g => Assert.Equal(4, g.Projectiles.Count));
+            GameObject shot = s.Player._jetpack.Guns[0].Projectiles[0];
+            Assert.True(shot.active && shot.rigidbody.velocity.magnitude > 0);
+        }
+
+        [Fact]
+        public void Explosion_DamagesDogsAndDestructiblesInRadius_DestroyedOnesLeaveTheLevel()
+        {
+            Destructible[] des = new Destructible[3];
+            LevelScene s = LevelScene.Start(sc =>
+            {
+                float[] x = { 14, 12, 40 };
+                for (int i = 0; i < 3; i++)
+                {
+                    des[i] = LevelScene.Add<Destructible>("Rock", sc.Root);
+                    des[i].gameObject.tag = "Destructible";
+                    des[i].transform.position = new Vector3(x[i], 0, 0);
+                }
+                des[0].DestroyDamage = 20;
+            }, 1, 0);
+            s.Player.rigidbody.position = new Vector3(25, 0, 0);
+
+            s.DogFight.CreateExplosion(0, new Vector3(20, 0, 0), new Vector3(1, 1, 1), 10, 40);
+            Assert.Equal(80f, s.Player.Health);          // 40 * 5 / 10
+            Assert.True(s.Player.rigidbody.velocity.x > 0);
+            Assert.True(des[0] == null);
+            Assert.Equal(new[] { des[1], des[2] }, s.Level.destructibleObjects);
+            Assert.Equal(new[] { 68f, 100f }, new[] { des[1].Health, des[2].Health });
+        }
+
+        [Fact]
+        public void Pickups_FoundInRangeAndAngle_TriggerGivesGunShieldHealth()
+        {
+            PickupItem[] items = new PickupItem[3];
+            string[] types = { "Gun", "Shield", "Health" };
+            LevelScene s = LevelScene.Start(sc =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    items[i] = LevelScene.Add<PickupItem>(types[i], sc.Level.pickupObjectsContainer);
+                    items[i].Type = types[i];
+                    items[i].gameObject.AddComponent<SphereCollider>();
+                    items[i].ItemMesh = LevelScene.Obj("Mesh", items[i].gameObject);
+                    items[i].transform.position = new Vector3(0, 0, -100 - i);
+                }
+                items[0].GunIndex = 2;
+                items[0].GunAmmo = 30;
+                items[1].GunAmmo = 40;
+                items[2].GunAmmo = 25;
+            }, 1, 0);
+            s.Level.pickupObjectMaxAngle = 45;
+            Func<float, PickupItem> at = z => { items[0].transform.position = new Vector3(0, 0.75f, z); return s.Level.FindClosePickupItem(s.Player); };
+            Assert.Same(items[0], at(10));
+            Assert.Null(at(35));
+            Assert.Null(at(-10));
+            Assert.Same(items[0], at(-3));
+
+            s.Player.Health = 90;
+            foreach (PickupItem item in items) LevelScene.Call(item, "OnTriggerEnter", Body(s.Player));
+            Assert.Equal("Gun_02", s.Player._jetpack.Guns[0].GunName);
+            Assert.Equal(30, s.Player.inventoryItems.Last().ammo);
+            Assert.Equal(new[] { 40f, 100f }, new[] { s.Player.Shield, s.Player.Health });
+            Assert.Equal(40f, s.Gui.health.Shield);
+            Assert.False(items[0].IsEnabled || items[0].GetComponent<SphereCollider>().enabled);
+            Assert.Null(s.Level.FindClosePickupItem(s.Player));
+            s.Frame(1f, 11);
+            Assert.True(items[0].IsEnabled && items[0].GetComponent<SphereCollider>().enabled);
+        }
+
+        [Fact]
+        public void Misc_TensionMapAndPhaseValues()
+        {
+            Assert.Equal(2.5f, Misc.TensionValue(0f, 10f, -100, 100, 0.5f, 0.5f));
+            Assert.Equal(1f, Misc.TensionValue(0f, 10f, -1, 1, 2f, 1f));
+            Assert.Equal(-1f, Misc.TensionValue(0f, -10f, -1, 1, 2f, 1f));
+            Assert.Equal(7f, Misc.TensionValue(7f, 7f, 0, 1, 2f, 1f));
+            Assert.Equal(0.75f, Misc.MapValue(0.5f, -1, 1, 0, 1));
+            Assert.Equal(1f, Misc.MapValue(5f, -1, 1, 0, 1));
+            Assert.Equal(0f, Misc.MapValue(-5f, -1, 1, 0, 1));
+            Assert.Equal(30f, Misc.PhaseValue(390f, 360f));
+            Assert.Equal(350f, Misc.PhaseValue(-10f, 360f));
+            Assert.Equal(90f, Misc.PhaseValue(90f, 360f));
+            Assert.Equal(2, Misc.PhaseValue(7, 5));
+        }
+
+        [Fact]
+        public void Difficulty_LevelsAndUnknownLevelFallsBackToFirst()
+        {
+            Func<int, float[]> d = l => { Difficulty x = Difficulty.GetDifficulty(l); return new[] { x.health, x.shield, x.maxSpeed, x.rotationAcceleration, x.guns.Count }; };
+            Assert.Equal(new[] { 100f, 0f, 0.7f, 0.3f, 4f }, d(0));
+            Assert.Equal(new[] { 100f, 50f, 0.7f, 0.3f, 4f }, d(1));
+            Assert.Equal(new[] { 100f, 100f, 1f, 0.4f, 4f }, d(2));
+            Assert.Equal(d(0), d(7));
+            Assert.Equal(15f, Difficulty.GetDifficulty(2).guns[2].fireBelowAngle);
+        }
+
+        [Fact]
+        public void Team_GetClosestEnemyPlayer_OtherTeamsOnlyNotJustRespawned()
+        {
+            LevelScene s = LevelScene.Start(1, 1, 1);
+            s.Frame();
+            DogController b1 = s.Teams[1].ActivePlayers[0], b2 = s.Teams[2].ActivePlayers[0];
+            s.Player.rigidbody.position = new Vector3(-3, 0, 0);
+            b1.rigidbody.position = new Vector3(10, 0, 0);
+            b2.rigidbody.position = new Vector3(20, 0, 0);
+            Assert.Same(b1, s.Teams[0].GetClosestEnemyPlayer(Vector3.zero));
+            Assert.Same(s.Player, s.Teams[1].GetClosestEnemyPlayer(Vector3.zero));
+            Assert.Same(b1, s.Teams[2].GetClosestEnemyPlayer(new Vector3(12, 0, 0)));
+            b1.justRespawned = true;
+            Assert.Same(b2, s.Teams[0].GetClosestEnemyPlayer(Vector3.zero));
+            s.Level.isEnabled = false;
+            Assert.Null(s.Teams[0].GetClosestEnemyPlayer(Vector3.zero));
+            Assert.Null(new GameObject().AddComponent<Team>().GetClosestEnemyPlayer(Vector3.zero));
+        }
+    }
+}
