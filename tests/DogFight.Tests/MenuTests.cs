@@ -205,7 +205,7 @@ namespace Tests
         readonly ServerFixture fx;
         NetClient net;
 
-        public MenuServerTests(ServerFixture fx) { this.fx = fx; PixelServerDogFightClient.dataSet = null; }
+        public MenuServerTests(ServerFixture fx) { this.fx = fx; fx.Reset(); }
 
         static GameObject Child(GameObject parent, string name)
         {
@@ -271,10 +271,10 @@ namespace Tests
         public override void Dispose()
         {
             if (net != null) net.Release();
-            for (DateTime end = DateTime.Now.AddSeconds(5); fx.Server.clients.Count > 0 && DateTime.Now < end; ) Thread.Sleep(5);
             foreach (string p in prefabs) Resources.assets.Remove(p);
-            PixelServerDogFightClient.dataSet = null;
             base.Dispose();
+            fx.WaitDropped();
+            fx.Reset();
         }
     }
 }

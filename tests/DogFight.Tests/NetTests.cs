@@ -40,9 +40,7 @@ namespace Tests
         readonly ServerFixture Fx;
         readonly List<Peer> peers = new List<Peer>();
 
-        public NetTests(ServerFixture fx) { Fx = fx; ServerReset(); }
-
-        static void ServerReset() { System.IO.File.Delete(ServerFixture.DataFile); PixelServerDogFightClient.dataSet = null; }
+        public NetTests(ServerFixture fx) { Fx = fx; Fx.Reset(); }
 
         // The first scene's client (GameScene), or another one on its own object; connected to the test server.
         Peer Connect(DogFight df = null)
@@ -82,12 +80,10 @@ namespace Tests
         public override void Dispose()
         {
             foreach (Peer p in peers) p.Net.Release();
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (Fx.Server.clients.Count > 0 && DateTime.Now < end) Thread.Sleep(5);
             LevelScene.Reset();
             base.Dispose();
-            ServerReset();
-            Assert.Empty(Fx.Server.clients);
+            Fx.WaitDropped();
+            Fx.Reset();
         }
 
         [Fact]

@@ -32,6 +32,17 @@ namespace Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             new Thread(() => Server.Listen(listener)) { IsBackground = true }.Start();
         }
+
+        // No server data and no data file.
+        public void Reset() { File.Delete(DataFile); PixelServerDogFightClient.dataSet = null; }
+
+        // Waits until the server has dropped every client.
+        public void WaitDropped()
+        {
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (Server.clients.Count > 0 && DateTime.Now < end) Thread.Sleep(5);
+            Assert.Empty(Server.clients);
+        }
     }
 
     // Each test starts with no server data and no data file; at the end its clients are closed and the
@@ -41,9 +52,7 @@ namespace Tests
         protected readonly ServerFixture Fx;
         readonly List<TestClient> opened = new List<TestClient>();
 
-        protected ServerTestBase(ServerFixture fx) { Fx = fx; Reset(); }
-
-        static void Reset() { File.Delete(ServerFixture.DataFile); PixelServerDogFightClient.dataSet = null; }
+        protected ServerTestBase(ServerFixture fx) { Fx = fx; Fx.Reset(); }
 
         protected TestClient Connect()
         {
@@ -57,12 +66,10 @@ namespace Tests
         {
             foreach (TestClient c in opened) c.Close();
             opened.Clear();
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (Fx.Server.clients.Count > 0 && DateTime.Now < end) Thread.Sleep(5);
-            Assert.Empty(Fx.Server.clients);
+            Fx.WaitDropped();
         }
 
-        public void Dispose() { CloseAll(); Reset(); }
+        public void Dispose() { CloseAll(); Fx.Reset(); }
     }
 
     // A DogFightClient that collects what it receives; Wait/Until pump Update() with a deadline.
