@@ -2,10 +2,8 @@ extern alias Game;
 using System;
 using UnityEngine;
 using Xunit;
-using AnimatedMaterial = Game::AnimatedMaterial;
 using DogController = Game::DogController;
 using DogFight = Game::DogFight;
-using Explosion = Game::Explosion;
 using GameConsole = Game::Console;
 using Level = Game::Level;
 using MusicPlayer = Game::MusicPlayer;
@@ -64,14 +62,7 @@ namespace Tests
         public void CreateExplosion_HurtsDogsInsideTheBlastRadiusOnly()
         {
             DogFight df = GameScene.Start();
-            GameObject prefab = new GameObject("Explosion");
-            prefab.AddComponent<AudioSource>();
-            Explosion explosion = prefab.AddComponent<Explosion>();
-            explosion.ExplosionPlane = prefab.AddComponent<AnimatedMaterial>();
-            GameObject wave = new GameObject("ShockWave");
-            wave.AddComponent<ParticleSystem>();
-            wave.transform.parent = prefab.transform;
-            explosion.explosionShockWave = wave.AddComponent<Game::GT.Unity.ExplosionShockWave>();
+            GameObject prefab = LevelScene.ExplosionPrefab();
             df.Explosions = new[] { prefab };
 
             Level level = new GameObject("Level").AddComponent<Level>();

@@ -176,7 +176,7 @@ namespace Tests
             return dog;
         }
 
-        static GameObject Body()
+        public static GameObject Body()
         {
             GameObject body = Obj("_Dog", null);
             body.AddComponent<Animation>();
@@ -218,7 +218,7 @@ namespace Tests
             return go;
         }
 
-        static void Prefabs()
+        public static void Prefabs()
         {
             GameObject enemy = Dog("DogEnemy");
             enemy.AddComponent<Game::DogBot>();
@@ -238,7 +238,7 @@ namespace Tests
             Resources.assets["Materials/FriendlyTarget"] = new Material { name = "FriendlyTarget" };
         }
 
-        static GameObject ExplosionPrefab()
+        public static GameObject ExplosionPrefab()
         {
             GameObject prefab = Obj("Explosion", null);
             prefab.AddComponent<AudioSource>();

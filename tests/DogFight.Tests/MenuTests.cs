@@ -201,51 +201,22 @@ namespace Tests
     [Collection("Server")]
     public class MenuServerTests : MenuTestBase
     {
-        static readonly string[] prefabs = { "Prefabs/Dogs/Dog_00", "Prefabs/Dogs/Dog_01", "Prefabs/Jetpacks/Jetpack_00" };
         readonly ServerFixture fx;
         NetClient net;
 
         public MenuServerTests(ServerFixture fx) { this.fx = fx; fx.Reset(); }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go;
-        }
-
-        // A dog as the breed prefabs hold it.
-        static GameObject Dog()
-        {
-            GameObject dog = new GameObject("_Dog");
-            dog.AddComponent<Animation>();
-            dog.AddComponent<Game::DogAnim>();
-            foreach (string part in new[] { "Body", "Head", "Ears", "Tail" }) Child(dog, part).AddComponent<SkinnedMeshRenderer>();
-            Child(dog, "Bip001");
-            Child(dog, "_Jetpack");
-            return dog;
-        }
-
         [Fact]
         public void CharacterSetupDone_SavesTheDogAndTheServerPlayerGetsIt()
         {
-            GameObject jetpack = new GameObject("Jetpack");
-            jetpack.AddComponent<Game::Jetpack>();
-            Child(Child(jetpack, "_Helmet"), "_Mesh");
-            GameObject mesh = Child(jetpack, "_Mesh");
-            Child(mesh, "_Guns");
-            Child(mesh, "_ParticleEmitters");
-            Resources.assets[prefabs[0]] = Dog();
-            Resources.assets[prefabs[1]] = Dog();
-            Resources.assets[prefabs[2]] = jetpack;
-
+            LevelScene.Prefabs();
             DogFight df = GameScene.Start();
             DogFight.Data.PlayerName = "Rex";
             net = DogFight.netClient;
             net.port = fx.Port;
             net.Connect(NetClient.ConnectionTarget.local);
             DogController dog = new GameObject("Character").AddComponent<DogController>();
-            Dog().transform.parent = dog.transform;
+            LevelScene.Body().transform.parent = dog.transform;
             CharacterSetup setup = StartAt<CharacterSetup>("Menu_CharacterSetup", m =>
             {
                 MenuButton breed = Button(m, ButtonAction.None, "Breed");
@@ -271,7 +242,7 @@ namespace Tests
         public override void Dispose()
         {
             if (net != null) net.Release();
-            foreach (string p in prefabs) Resources.assets.Remove(p);
+            LevelScene.Reset();
             base.Dispose();
             fx.WaitDropped();
             fx.Reset();
