@@ -90,7 +90,9 @@ namespace Tests
             console.ExecuteCommand("PlayerName");
             console.ExecuteCommand("accelerationmaxx 3");
             console.ExecuteCommand("fly away");
-            Assert.Equal("\nPlayerName = Player\nAccelerationMaxX = 3\nUnknown command: fly", console.ConsoleText.text);
+            console.ExecuteCommand("AccelerationSensitivity fast");
+            Assert.Equal("\nPlayerName = Player\nAccelerationMaxX = 3\nUnknown command: fly\nInvalid value for AccelerationSensitivity: fast", console.ConsoleText.text);
+            Assert.Equal(1f, DogFight.Data.AccelerationSensitivity);
             Assert.Equal(4f, DogFight.Data.accRange().x);
         }
 

@@ -151,7 +151,14 @@ public class DogFight : MonoBehaviour
 		}
 		if(parts.Length > 1)
 		{
-			field.SetValue(Data, Convert.ChangeType(parts[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+			try
+			{
+				field.SetValue(Data, Convert.ChangeType(parts[1], field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+			}
+			catch(Exception e) when (e is FormatException || e is OverflowException)
+			{
+				return "Invalid value for " + field.Name + ": " + parts[1];
+			}
 			Data.UpdateAccRange();
 		}
 		return field.Name + " = " + field.GetValue(Data);
