@@ -168,6 +168,8 @@ namespace Tests
                 b.Level = LevelScene.Add<Level>("LevelB", null);
                 b.Level.playerController = LevelScene.Dog("DogB").GetComponent<DogController>();
                 b.Level.playerController.playerID = b.Df.CurrentPlayerID;
+                b.Net.SendChangeWeapon(2); // a joins to find b holding gun 2
+                Until(() => PixelServerDogFightClient.dataSet.FindGameByID(1).FindPlayerByID(b.Df.CurrentPlayerID).DogWeapon == 2);
                 a.Use().Net.JoinGame(1);
                 Until(() => a.Df.IsNetworkGame);
                 a.Use();
@@ -186,6 +188,7 @@ namespace Tests
         {
             (Peer a, Peer b, LevelScene s, DogController d) = InMatch();
             DogController bDog = b.Level.playerController;
+            Assert.Equal("Gun_02", d._jetpack.Guns[0].GunName);
 
             bDog.rigidbody.position = new Vector3(5, 6, 7);
             Until(() => !b.Net.client.SendingData);
@@ -201,9 +204,10 @@ namespace Tests
             Until(() => d._jetpack.Guns[1].Projectiles.Count == 1);
             CultureInfo.CurrentCulture = culture;
             Assert.Equal(new Vector3(1500, -2.5f, 3), d._jetpack.Guns[1].Projectiles[0].transform.position);
+            Assert.True(d._jetpack.Guns[1].Projectiles[0].active);
 
-            b.Use().Net.SendChangeWeapon(2);
-            Until(() => d._jetpack.curGunInd == 2);
+            b.Use().Net.SendChangeWeapon(3);
+            Until(() => d._jetpack.curGunInd == 3);
 
             b.Use().Net.SendPlayerKilled(a.Df.CurrentPlayerID);
             Until(() => !d.gameObject.active);

@@ -109,11 +109,16 @@ namespace Tests
             Assert.Equal("<wc id=\"2\">3</wc>", a.Wait("en_wc"));
             b.Command("player_hchange", "40");
             Assert.Equal("<ens><eh id=\"2\" h=\"40\" a=\"1\" /></ens>", a.Wait("en_hchange"));
-            b.Command("player_activated", "");
-            Assert.Equal("2", a.Wait("player_activate"));
             b.Command("player_killed", "1");
             Assert.Equal("2", a.Wait("player_deactivate"));
             Assert.Contains("<player id=\"1\" name=\"A\" kills=\"1\" />", a.Wait("game_stats"));
+            b.Command("player_activated", "");
+            Assert.Equal("2", a.Wait("player_activate"));
+
+            TestClient c = Connect(); // joins late: b respawned
+            Join(c, "C");
+            c.Command("level_started", "");
+            Assert.Contains("<eh id=\"2\" h=\"40\" a=\"1\" />", c.Wait("en_hchange"));
         }
 
         [Fact]
@@ -123,6 +128,7 @@ namespace Tests
             b.Command("add_deso", "7");
             b.Command("des_he", "7;30");
             b.Command("add_deso", "8");
+            b.Command("des_he", "9;40"); // an intact object hit
             // one movable (id 5): the layout of a player state with the id in place of the time
             string movs = Conv.ByteArrayToString(BitConverter.GetBytes(1).Concat(BitConverter.GetBytes(5))
                 .Concat(new PlayerStateReq(new Vector3(1, 2, 3), new Quaternion(0, 0, 0, 1), new Vector3(), new Vector3(), 0).GetData().Skip(4)).ToArray());
@@ -135,7 +141,7 @@ namespace Tests
             Assert.Equal("5", b.Wait("mvb_des"));
 
             TestClient c = Connect();
-            Assert.Contains("<desobjs><o id=\"7\" h=\"30\" /><o id=\"8\" h=\"0\" /></desobjs>", Join(c, "C"));
+            Assert.Contains("<desobjs><o id=\"7\" h=\"30\" /><o id=\"8\" h=\"0\" /><o id=\"9\" h=\"40\" /></desobjs>", Join(c, "C"));
             c.Command("level_started", "");
             Assert.Equal(new byte[4], Conv.StringToByteArray(c.Wait("movs_data")));
         }

@@ -439,6 +439,7 @@ public class DogController : MonoBehaviour
 		_jetpack = (Jetpack)((GameObject)Instantiate(jetpackFab, pos, rot)).GetComponent(typeof(Jetpack));
 		_jetpack.transform.parent = dog.transform;
 		_jetpack.name = "_Jetpack";
+		_jetpack.InitGunIndex = initGunIndex;
 		_jetpack.Init(this);
 		hasJetpack = true;
 

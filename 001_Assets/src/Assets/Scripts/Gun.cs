@@ -144,6 +144,7 @@ public class Gun : MonoBehaviour {
 		bull.ownerDogController = Jetpack.DogController;
 		Projectiles.Add(go);
 		go.name = this.name + "_Pr_" + Projectiles.Count.ToString("00000");
+		bull.Visible = true;
 		if (go.collider != null) {
 			go.collider.enabled = true;
 		}
@@ -151,6 +152,7 @@ public class Gun : MonoBehaviour {
 		go.rigidbody.transform.position = pos;
 		go.rigidbody.transform.rotation = emitterObject.transform.rotation;
 		go.rigidbody.transform.LookAt(pos + dir);
+		go.SetActive(true);
 		go.rigidbody.AddRelativeForce(Vector3.forward*FireVelocity, ForceMode.Acceleration);
 			
 		bull.Initialize();

@@ -62,6 +62,10 @@ namespace Pixel.Server.Clients
                                 {
                                     d.health = health;
                                 }
+                                else
+                                {
+                                    this.player.game.destructibles.Add(new Data.Destructible(id, health));
+                                }
                             }
                             break;
                         #endregion
@@ -212,6 +216,7 @@ namespace Pixel.Server.Clients
                             {
                                 if (player.game != null)
                                 {
+                                    player.IsActive = true;
                                     foreach (Data.Player p in player.game.Players)
                                     {
                                         p.client.Send(dataStr.GetCommand("player_activate", player.ID.ToString()));
