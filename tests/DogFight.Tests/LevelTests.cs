@@ -31,9 +31,10 @@ namespace Tests
         [Fact]
         public void SinglePlayerLevel_StartsAndTeamsSpawnBotsByDifficulty()
         {
-            LevelScene s = LevelScene.Start(sc => sc.DogFight.difficultyLevel = 2, 1, 2);
+            LevelScene s = LevelScene.Start(sc => { sc.DogFight.difficultyLevel = 2; DogFight.Data.DogBreedIndex = 1; }, 1, 2);
             Assert.Same(s.Level, Level.CurrentLevel);
             Assert.True(s.Player.IsPlayer);
+            Assert.Equal(1, s.Player.BreedIndex);
             Assert.Equal(s.Teams, s.Level.Teams);
             Assert.Equal(4, s.Level.RespawnObjects.Count);
             Assert.Equal(new[] { s.Player }, s.Teams[0].ActivePlayers);
@@ -48,6 +49,12 @@ namespace Tests
             Assert.Empty(s.Teams[0].ActivePlayers.Skip(1));
             Assert.Equal(s.Teams[1].ActivePlayers, s.Level.Enemies);
             Assert.Equal(2, s.Player.targets.Count);
+            Input.heldKeys.Add(KeyCode.Escape); // pause; the leave-game menu's Cancel resumes
+            s.Frame();
+            Input.heldKeys.Clear();
+            Assert.DoesNotContain(s.Player.targets, t => t.active);
+            new GameObject("Menu_LeaveGameConfirm").AddComponent<Game::_Menu_WithButtons>().OnCancel();
+            Assert.All(s.Player.targets, t => Assert.True(t.active));
             Difficulty dif = Difficulty.GetDifficulty(2);
             foreach (DogController bot in s.Level.Enemies)
             {
@@ -77,7 +84,7 @@ namespace Tests
         [Fact]
         public void Hit_TakesShieldThenHealth_KillScoresRespawnsPlayerAndRemovesBot()
         {
-            LevelScene s = LevelScene.Start(1, 1);
+            LevelScene s = LevelScene.Start(sc => sc.Teams[1].transform.FindChild("_Bots").GetChild(0).GetComponent<Game::TeamBot>().GunIndex = 1, 1, 1);
             s.Frame(0.1f, 2);
             DogController bot = s.Teams[1].ActivePlayers[0];
 
@@ -88,7 +95,7 @@ namespace Tests
             Assert.Equal(new[] { 80f, 0f }, new[] { s.Player.Health, s.Player.Shield });
             Assert.Equal(80f, s.Gui.health.Health);
 
-            // the bot, close behind the player's back, fires at it
+            // the bot, close behind the player's back, fires its preset gun 1 at it
             bot.rigidbody.position = new Vector3(0, 0, -8);
             Bullet bullet = Shoot(s, bot);
             Assert.Same(bot, bullet.ownerDogController);
@@ -100,10 +107,13 @@ namespace Tests
             Assert.Contains(s.Player.rigidbody.position, LevelScene.RespawnPositions);
             Assert.Equal(100f, s.Player.Hit(null, 50)); // just respawned: not hurt
 
+            s.Player.AddGunToInventory(2, 12);
+            s.Player.AddGunToInventory(1, 40); // holds gun 1, third in the inventory
             bullet = Shoot(s, s.Player);
             bot.Health = 5;
             LevelScene.Call(bullet, "OnTriggerEnter", Body(bot));
             Assert.Equal(1, s.Teams[0].Score);
+            Assert.Equal("Gun_01", s.Player._jetpack.Guns[0].GunName);
             Assert.True(bot == null);
             Assert.Empty(s.Teams[1].ActivePlayers);
             s.Frame();
@@ -137,6 +147,12 @@ namespace Tests
             Assert.All(s.Player._jetpack.Guns, g => Assert.Equal(4, g.Projectiles.Count));
             GameObject shot = s.Player._jetpack.Guns[0].Projectiles[0];
             Assert.True(shot.active && shot.rigidbody.velocity.magnitude > 0);
+
+            s.Player.rigidbody.position = new Vector3(50, 0, 0);
+            s.Player.guiLook = new Vector2(1, 0); // looking around: shots go where the guns point
+            s.Frame(0.1f, 2);
+            Transform guns = s.Player._jetpack.gunsParent.transform;
+            Assert.InRange(Vector3.Angle(s.Player.FireTarget - guns.position, guns.forward), 0, 1);
         }
 
         [Fact]
@@ -155,6 +171,10 @@ namespace Tests
                 des[0].DestroyDamage = 20;
             }, 1, 0);
             s.Player.rigidbody.position = new Vector3(25, 0, 0);
+            GameObject prefab = s.DogFight.Explosions[0]; // its animated plane: a sprite sheet 4 wide and 2 high
+            Game::AnimatedMaterial plane = prefab.GetComponent<Game::AnimatedMaterial>();
+            plane.SliceHeight = 2;
+            prefab.AddComponent<MeshRenderer>().material.mainTexture = plane.Texture = new Texture2D { width = 256, height = 128 };
 
             s.DogFight.CreateExplosion(0, new Vector3(20, 0, 0), new Vector3(1, 1, 1), 10, 40);
             Assert.Equal(80f, s.Player.Health);          // 40 * 5 / 10
@@ -162,6 +182,10 @@ namespace Tests
             Assert.True(des[0] == null);
             Assert.Equal(new[] { des[1], des[2] }, s.Level.destructibleObjects);
             Assert.Equal(new[] { 68f, 100f }, new[] { des[1].Health, des[2].Health });
+
+            GameObject boom = UnityEngine.Object.FindObjectsOfType(typeof(Game::Explosion)).Cast<Component>().Single(e => e.transform.position.x == 20).gameObject;
+            for (int i = 0; i < 6; i++) LevelScene.Frame(0.15f, boom); // Start, then frames 0 to 4
+            Assert.Equal(new Vector2(0, 0), boom.renderer.material.mainTextureOffset); // frame 4: first column, second row
         }
 
         [Fact]
@@ -201,6 +225,20 @@ namespace Tests
             Assert.Null(s.Level.FindClosePickupItem(s.Player));
             s.Frame(1f, 11);
             Assert.True(items[0].IsEnabled && items[0].GetComponent<SphereCollider>().enabled);
+        }
+
+        [Fact]
+        public void Bot_TurnsTowardItsTargetWhateverThePlayersOnScreenControls()
+        {
+            LevelScene s = LevelScene.Start(sc => DogFight.Data.UseOnScreenControls = true, 1, 1);
+            s.Frame();
+            DogController bot = s.Teams[1].ActivePlayers[0];
+            bot.rigidbody.position = Vector3.zero;
+            bot.rigidbody.rotation = new Quaternion(0, 0, 0, 1);
+            s.Player.rigidbody.position = new Vector3(30, 0, 10);
+            s.Frame(0.1f, 20);
+            Vector3 fwd = bot.transform.forward;
+            Assert.True(fwd.x > 0.2f && Mathf.Abs(fwd.y) < 0.01f, "turned right, not up: " + fwd);
         }
 
         [Fact]

@@ -49,7 +49,7 @@ public class AnimatedMaterial : MonoBehaviour {
 			lastFrameTime = Time.time;
 			
 			int slX = currentFrame % SliceWidth;
-			int slY = (SliceHeight - Mathf.FloorToInt((float)currentFrame / (float)SliceHeight)) - 1;
+			int slY = (SliceHeight - Mathf.FloorToInt((float)currentFrame / (float)SliceWidth)) - 1;
 			
 			this.renderer.material.mainTextureOffset = new Vector2(slX * slWidth, slY * slHeight);
 			

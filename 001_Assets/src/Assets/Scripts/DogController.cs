@@ -600,7 +600,7 @@ public class DogController : MonoBehaviour
             if (source != null)
             {
 				DogFight.Current.CreateExplosion(0, this.gameObject.transform.position, this.gameObject.transform.localScale, 2, 0);
-				int fGun = source.curGunInd;
+				int fGun = source.inventoryItems[source.curGunInd].gunIndex;
 
 				if (fGun > 0)
 				{
@@ -792,6 +792,10 @@ public class DogController : MonoBehaviour
 		}
 
 		ChangeJetpack(InitJetpackIndex);		
+		if (IsPlayer)
+		{
+			ChangeBreed(InitBreedIndexd);
+		}
 		isInit = true;
 	}
 	#endregion
@@ -1400,7 +1404,7 @@ public class DogController : MonoBehaviour
 				nAcc.y *= accelerationFactor.x;
 				nAcc.z *= accelerationFactor.z;
 
-				if (DogFight.Data.UseOnScreenControls)
+				if (DogFight.Data.UseOnScreenControls && IsPlayer)
                 {
 					yawAcc = nAcc.x * sensitivityBoost;
 					pitchAcc = nAcc.y * sensitivityBoost;
@@ -1464,7 +1468,7 @@ public class DogController : MonoBehaviour
 			}
 			else
 			{
-				FireTarget = _jetpack.gunsParent.transform.forward * 10;
+				FireTarget = _jetpack.gunsParent.transform.position + _jetpack.gunsParent.transform.forward * 10;
 			}
 		}
 	}

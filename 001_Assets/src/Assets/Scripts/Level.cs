@@ -688,7 +688,7 @@ public class Level : MonoBehaviour
 	{
 		_Menu.MenuManager.Release();
 		LevelGUI.Current.Visible = true;
-		this.Resume();
+		this.Enabled = true;
 	}
 	
 	void Start()
@@ -836,9 +836,8 @@ public class Level : MonoBehaviour
 					DogFight.CurrentMusic.ChangeSong(this.SongIndex, true);
 				}
 			}
-
-			playerController.InitBreedIndexd = DogFight.Data.DogBreedIndex;
 		}
+		playerController.InitBreedIndexd = DogFight.Data.DogBreedIndex;
 		
 		if(DogFight.Current.IsNetworkGame)
 		{

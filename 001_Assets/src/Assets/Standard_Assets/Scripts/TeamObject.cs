@@ -216,6 +216,7 @@ public class Team : MonoBehaviour
             dog.ChangeSuit(tb.SuitIndex);
         }
 
+        dog.inventoryItems[0].gunIndex = tb.GunIndex;
         dog._jetpack.ChangeGun(tb.GunIndex);
         dog._jetpack.GunChange += new EventHandler(_jetpack_GunChange);
         dog.GunIndex = tb.GunIndex;
