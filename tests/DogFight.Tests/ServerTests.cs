@@ -68,15 +68,15 @@ namespace Tests
             TestClient a = Connect(), b = Connect();
             a.Command("create_game", GameXml);
             Assert.Equal("<join_game status=\"done\" respawn_index=\"0\" is_master=\"1\"><desobjs></desobjs></join_game>", Join(a, "A"));
-            Assert.Contains("is_master=\"0\"", Join(b, "B"));
+            Assert.Contains("is_master=\"0\"", Join(b, "B & <Co>"));
 
             b.Command("get_game_players", "1");
-            Assert.Equal(new[] { "A", "B" }, Array.ConvertAll(b.WaitList(), p => ((Player)p).Name));
+            Assert.Equal(new[] { "A", "B & <Co>" }, Array.ConvertAll(b.WaitList(), p => ((Player)p).Name));
 
             a.Command("get_game_stats", "1");
             string st = a.Wait("game_stats");
             Assert.StartsWith("<game_stats id=\"1\"><name>Arena</name><level>Level_1</level><type>dm</type>", st);
-            Assert.EndsWith("<m_id>1</m_id><players c=\"2\"><player id=\"1\" name=\"A\" kills=\"0\" /><player id=\"2\" name=\"B\" kills=\"0\" /></players></game_stats>", st);
+            Assert.EndsWith("<m_id>1</m_id><players c=\"2\"><player id=\"1\" name=\"A\" kills=\"0\" /><player id=\"2\" name=\"B &amp; &lt;Co&gt;\" kills=\"0\" /></players></game_stats>", st);
         }
 
         [Fact]
@@ -189,8 +189,8 @@ namespace Tests
         [Fact]
         public void XmlDataRoundTripsMarkedFieldsOfObjectsAndLists()
         {
-            Game g = (Game)XmlData.ObjectFromXml(XmlData.GetObjectXml(new Game { ID = 3, Name = "Arena", LevelName = "L", GameType = "dm", MaxPlayers = 6, CurrentRespawnPosition = 2 }), typeof(Game));
-            Assert.Equal(new object[] { 3, "Arena", "L", "dm", 6, 0 }, new object[] { g.ID, g.Name, g.LevelName, g.GameType, g.MaxPlayers, g.CurrentRespawnPosition });
+            Game g = (Game)XmlData.ObjectFromXml(XmlData.GetObjectXml(new Game { ID = 3, Name = "Tom & <Jerry>", LevelName = "L", GameType = "dm", MaxPlayers = 6, CurrentRespawnPosition = 2 }), typeof(Game));
+            Assert.Equal(new object[] { 3, "Tom & <Jerry>", "L", "dm", 6, 0 }, new object[] { g.ID, g.Name, g.LevelName, g.GameType, g.MaxPlayers, g.CurrentRespawnPosition });
 
             object[] ps = XmlData.ListFromXml(typeof(Player), "<l>" + XmlData.GetListXml(new object[] { new Player { ID = 1, Name = "A" }, new Player { ID = 2, Name = "B", DogSuit = 4 } }) + "</l>");
             Assert.Equal(new[] { "1A0", "2B4" }, ps.Cast<Player>().Select(p => p.ID + p.Name + p.DogSuit));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Security;
 using System.Xml;
 using Pixel.Server.Clients.DogFight.Data.Requests;
 
@@ -34,7 +35,7 @@ namespace Pixel.Server.Utils
 			string nl = XmlData.nlStr;
 			string tagName = member.Name;
 			object val = member.GetValue(data);
-			string valStr = (val == null ? "" : val.ToString());
+			string valStr = (val == null ? "" : SecurityElement.Escape(val.ToString()));
 			return ind + "<" + tagName + ">" + valStr + "</" + tagName + ">" + nl;
 		}
 		

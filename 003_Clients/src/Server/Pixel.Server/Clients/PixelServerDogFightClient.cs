@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.IO;
 using System.Xml;
 using System.Reflection;
+using System.Security;
 using Data = Pixel.Server.Clients.DogFight.Data;
 
 
@@ -591,9 +592,9 @@ namespace Pixel.Server.Clients
 
             gameStat += "<game_stats id=\"" + cg.ID.ToString() + "\">";
 
-            gameStat += "<name>" + cg.Name + "</name>";
-            gameStat += "<level>" + cg.LevelName + "</level>";
-            gameStat += "<type>" + cg.GameType + "</type>";
+            gameStat += "<name>" + SecurityElement.Escape(cg.Name) + "</name>";
+            gameStat += "<level>" + SecurityElement.Escape(cg.LevelName) + "</level>";
+            gameStat += "<type>" + SecurityElement.Escape(cg.GameType) + "</type>";
             gameStat += "<st>" + cg.startTime.ToString("yyyyMMdd_hhmmss") + "</st>";
 
             int masterId = -1;
@@ -605,7 +606,7 @@ namespace Pixel.Server.Clients
             
             foreach (Data.Player p in cg.Players)
             {
-                gameStat += "<player id=\"" + p.ID.ToString() + "\" name=\"" + p.Name + "\" kills=\"" + p.Kills.ToString() + "\" />";                                                
+                gameStat += "<player id=\"" + p.ID.ToString() + "\" name=\"" + SecurityElement.Escape(p.Name) + "\" kills=\"" + p.Kills.ToString() + "\" />";                                                
             }
             gameStat += "</players>";
 
