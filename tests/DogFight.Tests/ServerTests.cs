@@ -10,8 +10,6 @@ using Xunit;
 namespace Tests
 {
     // The game server's jobs, through a real listener and DogFightClient speaking the protocol.
-    // Note: the server ignores a received chunk identical to the client's previous one, so no test sends
-    // the same command twice in a row from one client.
     [Collection("Server")]
     public class ServerTests : ServerTestBase
     {
@@ -102,6 +100,8 @@ namespace Tests
             Assert.Equal(st.Concat(BitConverter.GetBytes(2)), Conv.StringToByteArray(a.Wait("en_st")));
 
             b.Command("gun_fire", "<gf gi=\"0\" />");
+            Assert.Equal("<gf gi=\"0\" />", a.Wait("gf"));
+            b.Command("gun_fire", "<gf gi=\"0\" />"); // the same bytes again
             Assert.Equal("<gf gi=\"0\" />", a.Wait("gf"));
             b.Command("gun_fire_off", "<gf gi=\"1\" />");
             Assert.Equal("<gf gi=\"1\" />", a.Wait("gfo"));

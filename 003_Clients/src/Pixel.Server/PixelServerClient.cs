@@ -41,11 +41,8 @@ namespace Pixel.Server
                     byte[] data = new byte[tcpCl.Available];
                     EndPoint remote = tcpCl.Client.RemoteEndPoint;
                     tcpCl.Client.ReceiveFrom(data, 0, data.Length, SocketFlags.None, ref remote);
-                    if (!Misc.CompareByteArrays(prevData, data))
-                    {
-                        prevData = data;
-                        lock (server) { OnDataReceived(data); }
-                    }
+                    prevData = data;
+                    lock (server) { OnDataReceived(data); }
                 }
                 Thread.Sleep(1);
                 x = IsTcpClientConnected(tcpCl);
