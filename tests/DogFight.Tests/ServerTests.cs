@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Pixel.Server.Clients.DogFight;
 using Pixel.Server.Clients.DogFight.Data;
@@ -194,6 +195,18 @@ namespace Tests
 
             object[] ps = XmlData.ListFromXml(typeof(Player), "<l>" + XmlData.GetListXml(new object[] { new Player { ID = 1, Name = "A" }, new Player { ID = 2, Name = "B", DogSuit = 4 } }) + "</l>");
             Assert.Equal(new[] { "1A0", "2B4" }, ps.Cast<Player>().Select(p => p.ID + p.Name + p.DogSuit));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US"); // a period as the decimal separator
+            try
+            {
+                Assert.Equal(1.5f, ((PlayerStateReq)XmlData.ObjectFromXml(XmlData.GetObjectXml(new PlayerStateReq { UpdateTime = 1.5f }), typeof(PlayerStateReq))).UpdateTime);
+                Assert.Equal("1234,5000", Conv.SingleToStr(1234.5f));
+                Assert.Equal(1234.5f, Conv.StringToSigle(Conv.SingleToStr(1234.5f)));
+                PlayerStateReq r = PlayerStateReq.FromXml(new PlayerStateReq(new Vector3(1234.5f, -2, 3), new Quaternion(0, 0, 0, 1), new Vector3(), new Vector3(), 1500).GetXml());
+                Assert.Equal((1234.5f, -2f, 1f, 1500f), (r.Position.x, r.Position.y, r.Rotation.w, r.UpdateTime));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

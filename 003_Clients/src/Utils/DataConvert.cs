@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Pixel.Server.Clients.DogFight.Data.Requests;
 
 using System.Collections.Generic;
@@ -52,13 +53,13 @@ namespace Pixel.Server.Utils
 		
 		public static float StringToSigle(string valStr)
 		{
-			string _valStr = valStr.Replace(deci, dec);
-			return Convert.ToSingle(_valStr);
+			string _valStr = valStr.Replace(dec, deci);
+			return Convert.ToSingle(_valStr, CultureInfo.InvariantCulture);
 		}
 		
 		public static string SingleToStr(float val)
 		{
-			string res = val.ToString("n4").Replace('.', ',').Replace(" ", ""); ;
+			string res = val.ToString("f4", CultureInfo.InvariantCulture).Replace('.', ',').Replace(" ", ""); ;
 			return res;
 		}
 		

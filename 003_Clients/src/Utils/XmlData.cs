@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Security;
 using System.Xml;
@@ -35,7 +36,7 @@ namespace Pixel.Server.Utils
 			string nl = XmlData.nlStr;
 			string tagName = member.Name;
 			object val = member.GetValue(data);
-			string valStr = (val == null ? "" : SecurityElement.Escape(val.ToString()));
+			string valStr = (val == null ? "" : SecurityElement.Escape(Convert.ToString(val, CultureInfo.InvariantCulture)));
 			return ind + "<" + tagName + ">" + valStr + "</" + tagName + ">" + nl;
 		}
 		

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using Pixel.Server.Utils;
 
 namespace Pixel.Server.Clients.DogFight.Data.Requests
@@ -16,7 +17,7 @@ namespace Pixel.Server.Clients.DogFight.Data.Requests
 
         public string ToString()
         {
-            return " x=\"" + x.ToString("n3") + "\" y=\"" + y.ToString("n3") + "\" z=\"" + z.ToString("n3") + "\" />";
+            return " x=\"" + x.ToString("f3", CultureInfo.InvariantCulture) + "\" y=\"" + y.ToString("f3", CultureInfo.InvariantCulture) + "\" z=\"" + z.ToString("f3", CultureInfo.InvariantCulture) + "\" />";
         }
         public string ToString(string format)
         {
@@ -56,7 +57,7 @@ namespace Pixel.Server.Clients.DogFight.Data.Requests
         }
         public string ToString()
         {
-            return " x=\"" + x.ToString("n3") + "\" y=\"" + y.ToString("n3") + "\" z=\"" + z.ToString("n3") + "\" w=\"" + w.ToString("n3") + "\" />";
+            return " x=\"" + x.ToString("f3", CultureInfo.InvariantCulture) + "\" y=\"" + y.ToString("f3", CultureInfo.InvariantCulture) + "\" z=\"" + z.ToString("f3", CultureInfo.InvariantCulture) + "\" w=\"" + w.ToString("f3", CultureInfo.InvariantCulture) + "\" />";
         }
         public string ToString(string format)
         {
