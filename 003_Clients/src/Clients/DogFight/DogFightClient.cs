@@ -85,7 +85,8 @@ namespace Pixel.Server.Clients.DogFight
                 throw new TimeoutException();
             }
 
-            tcpClient.EndConnect(ar);
+            try { tcpClient.EndConnect(ar); }
+            catch (Exception) { tcpClient.Close(); throw; }
             DogFightClient cl = new DogFightClient(tcpClient);
             return cl;
         }

@@ -242,6 +242,7 @@ namespace Pixel.Server.Clients
                                 {
                                     cg = dataSet.FindGameByID(Convert.ToInt32(cmd.Args));
                                 }
+                                if (cg == null) break;
 
                                 string gameStat = GetGameStatxXML(cg);
                                 Send(dataStr.GetCommand("game_stats", gameStat));
@@ -395,6 +396,7 @@ namespace Pixel.Server.Clients
                                 Data.Requests.JoinGameReq jgr = (Data.Requests.JoinGameReq)Utils.XmlData.ObjectFromXml(cmd.Args, typeof(Data.Requests.JoinGameReq));
                                 
                                 Data.Game g = dataSet.FindGameByID(jgr.GameID);
+                                if (g == null) break;
                                 int is_master = 0;
                                 if (g.MasterPlayer == null)
                                 {
@@ -480,6 +482,7 @@ namespace Pixel.Server.Clients
                                 int gid = Convert.ToInt32(cmd.Args);
                                 
                                 Data.Game g = dataSet.FindGameByID(gid);
+                                if (g == null) break;
                                 
                                 string xmlPlayers = "<gplayers gid=\"" + gid.ToString() + "\">" + Utils.XmlData.GetListXml ( g.Players.ToArray()) + "</gplayers>";
 

@@ -40,7 +40,8 @@ namespace Pixel.Server.Clients.DogFight
                 Array.Copy(fragData, dataStartIndex, fragDataPart, 0, fragDataPart.Length);
                 strData.Add(Conv.ByteArrayToString(fragDataPart));
 
-                nextFragIndex = FindFragmentIndex(fragData, DogFightDataStream.FragmentSplit, dataStartIndex + nextFragIndex + DogFightDataStream.FragmentSplit.Length);
+                dataStartIndex = nextFragIndex + DogFightDataStream.FragmentSplit.Length;
+                nextFragIndex = FindFragmentIndex(fragData, DogFightDataStream.FragmentSplit, dataStartIndex);
             }
 
             if (lastFragCopyIndex > 0)
