@@ -94,6 +94,12 @@ namespace PxAnim
 
             protected internal override void UpadateKeys()
             {
+                if (base.Count == 0)
+                {
+                    totalDistance = 0;
+                    this.pParentAnimation.pDuration = 0f;
+                    return;
+                }
                 if (base.Count < 2)
                 {
                     this[0].pDuration = 0f;

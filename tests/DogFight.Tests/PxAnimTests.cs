@@ -49,6 +49,13 @@ namespace Tests
                 File.Delete(file);
                 read.ReadFromXml(file); // missing file: keys stay
                 Assert.Equal(3, read.Keys.Count);
+                ValueAnimation none = new ValueAnimation();
+                none.Keys.Remove(none.Keys[0]);
+                none.SaveToXml(file);
+                read.ReadFromXml(file); // a file with no keys
+                Assert.Empty(read.Keys);
+                Assert.Equal(0f, read.Duration);
+                Assert.Equal(0f, read.GetValueAtTime(1f));
             } finally {
                 File.Delete(file);
             }
@@ -103,7 +110,8 @@ namespace Tests
             Assert.Equal(1, anim.Keys.GetIndexByTime(1.5f));
             Assert.Equal(2, anim.Keys.GetIndexByTime(3.1f));
             Vector3Animation vanim = new Vector3Animation();
-            Assert.Equal(0, vanim.Keys.GetIndexByTime(1f));
+            Assert.Equal(-1, vanim.Keys.GetIndexByTime(1f)); // no keys
+            Assert.Equal(new Vector3(), vanim.GetValueAtTime(1f));
             vanim.Keys.Add(new Vector3Key(new Vector3(1f, 1f, 1f), 1f));
             vanim.Keys.Add(new Vector3Key(new Vector3(2f, 2f, 2f), 2f));
             Assert.Equal(-1, vanim.Keys.GetIndexByTime(0.5f)); // before the first key, not before time 0

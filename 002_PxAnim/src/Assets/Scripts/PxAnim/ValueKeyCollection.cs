@@ -67,7 +67,7 @@ namespace PxAnim {
 
         public int GetIndexByTime( float time ) {
             if ( Count == 0 ) {
-                return 0;
+                return -1;
             }
 
             if ( time < 0 ) {
@@ -106,6 +106,7 @@ namespace PxAnim {
 
         protected internal virtual void UpadateKeys() {
             if ( Count == 0 ) {
+                pParentAnimation.pDuration = 0;
                 return;
             }
 
@@ -154,6 +155,11 @@ namespace PxAnim {
         protected override void OnRemoveComplete( int index, object value ) {
             ((ValueKey)value).pParentColl = null;
             base.OnRemoveComplete( index, value );
+            UpadateKeys();
+        }
+
+        protected override void OnClearComplete() {
+            base.OnClearComplete();
             UpadateKeys();
         }
     }
