@@ -72,7 +72,6 @@ namespace PxAnim
             {
                 int num = this.FindNextIndexByTime(value.pTime);
                 base.List.Insert(num, value);
-                totalDistance += value.Distance;
                 return num;
             }
 
@@ -84,7 +83,6 @@ namespace PxAnim
             public void Remove(Vector3Key value)
             {
                 base.List.Remove(value);
-                totalDistance -= value.Distance;
             }
 
             public bool Contains(Vector3Key value)
@@ -153,7 +151,8 @@ namespace PxAnim
                             pTimeEnd = key.pTime;
 
                     }
-                    distanceTotal += this[i].pDuration;
+                    key2.UpdateDistance();
+                    distanceTotal += key2.Distance;
                 }
                 totalDistance = distanceTotal;
                 this.pParentAnimation.pDuration = pTimeEnd;

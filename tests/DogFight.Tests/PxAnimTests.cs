@@ -74,6 +74,12 @@ namespace Tests
             Assert.Equal(new Vector3(3f, 4f, 12f), anim.GetValueAtTime(1f));
             float[] dist = anim.Keys.Cast<Vector3Key>().Select(k => { k.UpdateDistance(); return k.Distance; }).ToArray();
             Assert.Equal(new[] { (float)System.Math.Sqrt(8), 12f, 0f }, dist);
+            Assert.Equal((float)System.Math.Sqrt(8) + 12f, anim.TotalDistance);
+            anim.Keys[2].Value = new Vector3(3f, 4f, 6f);
+            anim.UpdateKeys();
+            Assert.Equal((float)System.Math.Sqrt(8) + 6f, anim.TotalDistance);
+            anim.Keys.Remove(anim.Keys[0]);
+            Assert.Equal(6f, anim.TotalDistance);
         }
 
         [Fact]
