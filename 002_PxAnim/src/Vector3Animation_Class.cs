@@ -103,6 +103,14 @@ namespace PxAnim
                     this[0].pDuration = 0f;
                     this[0].yKey.pDuration = 0f;
                     this[0].zKey.pDuration = 0f;
+                    this[0].pTimeEnd = this[0].pTime;
+                    this[0].yKey.pTimeEnd = this[0].yKey.pTime;
+                    this[0].zKey.pTimeEnd = this[0].zKey.pTime;
+                    this[0].pValueEnd = this[0].pValue;
+                    this[0].yKey.pValueEnd = this[0].yKey.pValue;
+                    this[0].zKey.pValueEnd = this[0].zKey.pValue;
+                    totalDistance = 0;
+                    this.pParentAnimation.pDuration = this[0].pTime;
                     return;
                 }
 
@@ -192,7 +200,7 @@ namespace PxAnim
         public Vector3 GetValueAtTime(float time)
         {
             float time2 = time;
-            if (this.pLoop)
+            if (this.pLoop && this.pDuration > 0)
             {
                 time2 = time % this.pDuration; //limit the time to make it less or equal to duration
             }

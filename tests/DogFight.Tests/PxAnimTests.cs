@@ -105,6 +105,23 @@ namespace Tests
             k0.Time = 2f;
             Assert.Same(k1, vanim.Keys[0]);
             Assert.Equal(new Vector3(2f, 4f, 3f), vanim.GetValueAtTime(1.5f));
+
+            // one key left: it holds its own value and the duration ends at it
+            ValueAnimation one = Anim(out ValueKey c, out ValueKey d);
+            one.Keys.Remove(c);
+            one.Keys.Remove(d);
+            Assert.Equal(0f, one.Duration);
+            Assert.Equal(0f, one.GetValueAtTime(0.5f));
+            one.Keys[0].Value = 7f;
+            one.Loop = true;
+            Assert.Equal(7f, one.GetValueAtTime(0.5f));
+            vanim.Keys.Remove(k0);
+            Assert.Equal(1f, vanim.Duration);
+            Assert.Equal(0f, vanim.TotalDistance);
+            Assert.Equal(new Vector3(4f, 8f, 6f), vanim.GetValueAtTime(1.5f));
+            Vector3Animation single = new Vector3Animation { Loop = true };
+            single.Keys.Add(new Vector3Key(new Vector3(1f, 2f, 3f), 0f));
+            Assert.Equal(new Vector3(1f, 2f, 3f), single.GetValueAtTime(0.5f));
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace PxAnim {
 
             float _time = time;
 
-            if ( pLoop ) {
+            if ( pLoop && pDuration > 0 ) {
                 _time %= pDuration;
             }
 

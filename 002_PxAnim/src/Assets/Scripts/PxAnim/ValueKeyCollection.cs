@@ -112,6 +112,9 @@ namespace PxAnim {
 
             if ( Count < 2 ) {
                 this[ 0 ].pDuration = 0;
+                this[ 0 ].pTimeEnd = this[ 0 ].pTime;
+                this[ 0 ].pValueEnd = this[ 0 ].pValue;
+                pParentAnimation.pDuration = this[ 0 ].pTime;
                 return;
             }
 
