@@ -105,6 +105,8 @@ namespace Tests
             k0.Time = 2f;
             Assert.Same(k1, vanim.Keys[0]);
             Assert.Equal(new Vector3(2f, 4f, 3f), vanim.GetValueAtTime(1.5f));
+            k1.Value = new Vector3(4f, 0f, 6f); // x stays
+            Assert.Equal(new Vector3(2f, 0f, 3f), vanim.GetValueAtTime(1.5f));
 
             // one key left: it holds its own value and the duration ends at it
             ValueAnimation one = Anim(out ValueKey c, out ValueKey d);
@@ -118,7 +120,7 @@ namespace Tests
             vanim.Keys.Remove(k0);
             Assert.Equal(1f, vanim.Duration);
             Assert.Equal(0f, vanim.TotalDistance);
-            Assert.Equal(new Vector3(4f, 8f, 6f), vanim.GetValueAtTime(1.5f));
+            Assert.Equal(new Vector3(4f, 0f, 6f), vanim.GetValueAtTime(1.5f));
             Vector3Animation single = new Vector3Animation { Loop = true };
             single.Keys.Add(new Vector3Key(new Vector3(1f, 2f, 3f), 0f));
             Assert.Equal(new Vector3(1f, 2f, 3f), single.GetValueAtTime(0.5f));

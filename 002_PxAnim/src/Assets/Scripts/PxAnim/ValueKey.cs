@@ -47,6 +47,7 @@ namespace PxAnim {
 					if ( pParentColl != null ) {
 						pParentColl.KeyValueChanged( this );
 					}
+					RaiseValueChanged();
 				}
 			}
 		}
@@ -77,6 +78,7 @@ namespace PxAnim {
 					if ( pParentColl != null ) {
 						pParentColl.KeyTimeChanged( this );
 					}
+					RaiseTimeChanged();
 				}
 			}
 		}

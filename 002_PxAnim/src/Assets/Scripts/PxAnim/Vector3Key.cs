@@ -83,6 +83,9 @@ namespace PxAnim {
             } else {
                 _position.z = changedKey.pValue;
             }
+            if ( pParentColl != null ) {
+                pParentColl.KeyValueChanged( this );
+            }
 
             OnValueChanged();
         }
