@@ -151,9 +151,9 @@ namespace PxAnim
                     }
                     else
                     {
-                        key2.pValueFactor = (key2.pValueEnd - key2.pValue) / key2.pDuration;
-                        key2.yKey.pValueFactor = (key2.yKey.pValueEnd - key2.yKey.pValue) / key2.yKey.pDuration;
-                        key2.zKey.pValueFactor = (key2.zKey.pValueEnd - key2.zKey.pValue) / key2.zKey.pDuration;
+                        key2.pValueFactor = key2.pDuration == 0 ? 0 : (key2.pValueEnd - key2.pValue) / key2.pDuration;
+                        key2.yKey.pValueFactor = key2.yKey.pDuration == 0 ? 0 : (key2.yKey.pValueEnd - key2.yKey.pValue) / key2.yKey.pDuration;
+                        key2.zKey.pValueFactor = key2.zKey.pDuration == 0 ? 0 : (key2.zKey.pValueEnd - key2.zKey.pValue) / key2.zKey.pDuration;
 
                         if (key != null)
                             pTimeEnd = key.pTime;

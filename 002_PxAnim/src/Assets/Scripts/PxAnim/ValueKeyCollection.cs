@@ -137,7 +137,7 @@ namespace PxAnim {
 
                 } else {
 
-                    key.pValueFactor = ( key.pValueEnd - key.pValue ) / key.pDuration;
+                    key.pValueFactor = key.pDuration == 0 ? 0 : ( key.pValueEnd - key.pValue ) / key.pDuration;
 
                     if ( nextKey != null ) {
                         end = nextKey.pTime;
