@@ -46,7 +46,7 @@ public class Explosion : MonoBehaviour {
 		explosionShockWave.Go();
 		List<Level.NearObjectStruct> nearObjs = Level.CurrentLevel.GetNearObjects(pos, blastRadius);
 		foreach (Level.NearObjectStruct nobj in nearObjs) {
-			float newDamage = (int)Mathf.Round(blastDamage * (nobj.dist / blastRadius));
+			float newDamage = (int)Mathf.Round(blastDamage * (1 - nobj.dist / blastRadius));
 			if (nobj.isDogCont) {
 				DogController dog = nobj.obj.GetComponent<DogController>();
 				float oldHealth = dog.Health;
@@ -62,7 +62,8 @@ public class Explosion : MonoBehaviour {
 						force *= newDamage * 2;
 					}
 					else {
-						newDamage = (int)Mathf.Round(2 * (nobj.dist / blastRadius));
+						newDamage = (int)Mathf.Round(2 * (1 - nobj.dist / blastRadius));
+						force *= newDamage;
 					}
 					dog.rigidbody.AddForce(force, ForceMode.Impulse);
 				}

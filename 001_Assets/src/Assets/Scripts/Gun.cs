@@ -27,6 +27,7 @@ public class Gun : MonoBehaviour {
 
 	internal GameObject emitterObject;
 	private bool pFire;
+	private bool prevPFire;
 	private bool fire;
 	private bool useRandomFireInterval;
 	private bool useRandomFireAngle;
@@ -45,7 +46,7 @@ public class Gun : MonoBehaviour {
 	internal void RaiseGunFireEnded(bool fromNet) {
 		Vector3 startPos = emitterObject.transform.position;
 		if (!fromNet) {
-			if (!Jetpack.DogController.IsPlayer && DogFight.Current.IsNetworkGame) {
+			if (!Jetpack.DogController.IsPlayer && DogFight.Current != null && DogFight.Current.IsNetworkGame) {
 				// this is net fire ignore own called fire
 				return;
 			}
@@ -294,7 +295,8 @@ public class Gun : MonoBehaviour {
 	
 	// Update is called once per frame
 	public void Update () {
-		if (pFire != fire) {
+		if (pFire != prevPFire) {
+			prevPFire = pFire;
 			fire = pFire;
 			if (useRandomFireInterval) {
 				curFireInterval = FireInterval + UnityEngine.Random.Range(-FireIntervalRandom, FireIntervalRandom);

@@ -187,7 +187,7 @@ public class Jetpack : MonoBehaviour {
                 if (Time.time - fireStartTime > fireInterval) {
                     int ind = 0;
                     foreach (var item in Guns) {
-                        if (curGunInd != ind) {
+                        if ((curGunInd + 1) % Guns.Count != ind) {
                             item.Fire = false;
                         }
                         ind++;

@@ -71,7 +71,7 @@ public class Bullet : MonoBehaviour
             LaserBeam lBeam = GetComponent<LaserBeam>();
             if (lBeam != null)
             {
-                lBeam.gameObject.SetActiveRecursively(false);
+                lBeam.gameObject.SetActiveRecursively(pVisible);
             }
 
             if (hasParticles)
@@ -451,7 +451,7 @@ public class Bullet : MonoBehaviour
             List<Level.NearObjectStruct> near = Level.CurrentLevel.GetNearObjects(collider.transform.position, BlastRadius);
             foreach (Level.NearObjectStruct n in near)
             {
-                int dmg = Mathf.RoundToInt((float)Damage * (n.dist / BlastRadius));
+                int dmg = Mathf.RoundToInt((float)Damage * (1 - n.dist / BlastRadius));
                 if (n.isDogCont)
                 {
                     DogController cont = n.obj.GetComponent<DogController>();

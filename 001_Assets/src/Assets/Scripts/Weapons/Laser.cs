@@ -49,7 +49,8 @@ public class Laser : MonoBehaviour {
             if (bulletLifetimeElapsed)
             {
                 laserBeamObject.SetActiveRecursively(false);
-                bullet.Gun.Projectiles.Remove(bullet.gameObject);
+                if (bullet.Gun != null)
+                    bullet.Gun.Projectiles.Remove(bullet.gameObject);
                 DestroyObject(bullet.gameObject);
                 return;
             }
