@@ -123,6 +123,7 @@ public class _Menu : MonoBehaviour
                 CurrentMenu = null;
                 
                 LoadMenu(prevMenuName);
+                prevMenuName = string.Empty;
             }
         }
     }

@@ -231,7 +231,7 @@ public class _Menu_CharacterSetup : MonoBehaviour
                             {
                                 touchDownPos = new Vector2(touch.position.x, touch.position.y);
                                 
-                                return;
+                                continue;
                             }
                                 
                             Vector2 tp2 = new Vector2(touch.position.x, touch.position.y);

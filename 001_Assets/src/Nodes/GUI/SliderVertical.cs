@@ -104,7 +104,7 @@ public class SliderVertical : MonoBehaviour
 						{
 							
 							touchPos = touch.position;
-							float mval = touchValNorm + ((touch.position.y - touchPos.y)/yDiff);
+							float mval = (touch.position.y - backTex.transform.position.y * Screen.height)/yDiff;
 							if(mval < 0) mval = 0;
 							else if(mval > 1) mval = 1;
 							

@@ -166,7 +166,7 @@ public class VerticalSlider : MonoBehaviour
 							if(thumbNorm > 1)
 								thumbNorm = 1;
 								
-							float thumbVal = (MaxValue - MinValue) * thumbNorm;
+							float thumbVal = MinValue + (MaxValue - MinValue) * thumbNorm;
 							Value = thumbVal;	
 						}
 					}
@@ -216,7 +216,7 @@ public class VerticalSlider : MonoBehaviour
 								if(thumbNorm > 1)
 									thumbNorm = 1;
 								
-								float thumbVal = (MaxValue - MinValue) * thumbNorm;
+								float thumbVal = MinValue + (MaxValue - MinValue) * thumbNorm;
 								Value = thumbVal;
 							}
 						}
@@ -231,7 +231,7 @@ public class VerticalSlider : MonoBehaviour
 							if(thumbNorm > 1)
 								thumbNorm = 1;
 							
-							float thumbVal = (MaxValue - MinValue) * thumbNorm;
+							float thumbVal = MinValue + (MaxValue - MinValue) * thumbNorm;
 							Value = thumbVal;	
 						}
 					}

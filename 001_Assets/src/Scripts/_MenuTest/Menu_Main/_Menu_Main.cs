@@ -37,4 +37,8 @@ public class _Menu_Main: MonoBehaviour {
 		multiplayerButton.Enabled = multiplayerButton.IsEnabled = !DogFight.netClient.IsOffline;
 		reconnectTime = Time.time;
 	}
+	
+	void OnDestroy () {
+		DogFight.netClient.ConnectedStateChanged -= new System.EventHandler(OnNetClientConnectionStateChanged);
+	}
 }

@@ -32,7 +32,7 @@ public class _Menu_Multiplayer: MonoBehaviour {
 	
 	void SelectedGameChanged()
 	{
-		if(selectedGameIndex >= 0)
+		if(selectedGameIndex >= 0 && selectedGameIndex < GameIDs.Count)
 		{
 			DogFight.netClient.GetGamePlayers(GameIDs[selectedGameIndex]);
 		}
@@ -152,6 +152,13 @@ public class _Menu_Multiplayer: MonoBehaviour {
 		}
 		
 		UpdateRects();
+	}
+	
+	void OnDestroy () {
+		if(DogFight.netClient != null)
+		{
+			DogFight.netClient.DataLoaded -= new NetClient.NetClientDataLoaded(netClient_DataLoaded);
+		}
 	}
 	
 	// Update is called once per frame

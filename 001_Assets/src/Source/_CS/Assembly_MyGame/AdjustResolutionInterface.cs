@@ -16,11 +16,11 @@ public class AdjustResolutionSize : MonoBehaviour {
         Vector2 newSize;
         if (fitWidth)
         {
-            newSize = new Vector2(origSize.x, origSize.x * aspectOriginal);
+            newSize = new Vector2(origSize.x, origSize.x / aspectOriginal);
         }
         else
         {
-            newSize = new Vector2(origSize.y / aspectOriginal, origSize.y);
+            newSize = new Vector2(origSize.y * aspectOriginal, origSize.y);
         }
 
         foreach (GameObject o in objects)

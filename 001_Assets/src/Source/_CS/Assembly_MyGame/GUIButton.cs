@@ -89,9 +89,10 @@ public class GUIButton : MonoBehaviour
                     RaiseDown();
                 }
             }
-            else if (Input.GetMouseButtonUp(0))
+            else if (Input.GetMouseButtonUp(0) && fingerID == 1222)
             {
-                if (fingerID == 1222) RaiseUp();
+                fingerID = -1;
+                RaiseUp();
                 if (ButtonDrawRect.Contains(loc))
                 {
                     RaiseClicked();
@@ -115,6 +116,7 @@ public class GUIButton : MonoBehaviour
                 {
                     if (fingerID == t.fingerId)
                     {
+                        fingerID = -1;
                         RaiseUp();
                         if (ButtonDrawRect.Contains(loc))
                         {

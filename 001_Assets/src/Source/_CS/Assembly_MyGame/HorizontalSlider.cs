@@ -24,6 +24,7 @@ public class HorizontalSlider : MonoBehaviour
         xSt = handle.guiTexture.pixelInset.x;
         xMax = handleFull.guiTexture.pixelInset.x;
         xDiff = xMax - xSt;
+        value = StartValue;
 	}
 	// Update is called once per frame
 	void Update () {
@@ -47,7 +48,7 @@ public class HorizontalSlider : MonoBehaviour
             {
                 if (move)
                 {
-                    if (t.fingerId == fingerId && t.phase == TouchPhase.Ended)
+                    if (t.fingerId == fingerId && (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled))
                     {
                         move = false;
                         fingerId = -1;
@@ -77,8 +78,8 @@ public class HorizontalSlider : MonoBehaviour
                         }
                         else if (back.guiTexture.HitTest(t.position))
                         {
-                            float dx = (t.position.x - touchPos.x) / xDiff;
-                            float val = touchValNorm + dx;
+                            float push = (t.position.x - back.transform.position.x * Screen.width) / xDiff;
+                            float val = push;
                             if (val < 0.0f) val = 0.0f;
                             else if (val > 1.0f) val = 1.0f;
                             value = val;

@@ -104,6 +104,8 @@ public class HorizontalTensionSlider : MonoBehaviour
                         else if (val > 1.0f) val = 1.0f;
                         value = val;
                         move = true;
+                        touchPos = loc;
+                        touchValNorm = value;
 
                     }
                 }
@@ -119,7 +121,7 @@ public class HorizontalTensionSlider : MonoBehaviour
             {
                 if (move)
                 {
-                    if (t.fingerId == fingerId && t.phase == TouchPhase.Ended)
+                    if (t.fingerId == fingerId && (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled))
                     {
                         move = false;
                         fingerId = -1;
@@ -150,8 +152,8 @@ public class HorizontalTensionSlider : MonoBehaviour
                         }
                         else if (back.guiTexture.HitTest(t.position))
                         {
-                            float dx = (t.position.x - touchPos.x) / xDiff;
-                            float val = touchValNorm + dx;
+                            float push = (t.position.x - back.transform.position.x * Screen.width) / xDiff;
+                            float val = push;
                             if (val < 0.0f) val = 0.0f;
                             else if (val > 1.0f) val = 1.0f;
                             value = val;
