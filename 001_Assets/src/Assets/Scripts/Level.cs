@@ -441,7 +441,7 @@ public class Level : MonoBehaviour
 			while(team.ActivePlayers.Count > 0)
 			{
 				DogController dogCont = team.ActivePlayers[0];
-				if(dogCont != this.player && dogCont != null)
+				if(dogCont != this.playerController && dogCont != null)
 				{
 					dogCont._jetpack.Release();
 					Destroy(dogCont._jetpack);
@@ -540,7 +540,7 @@ public class Level : MonoBehaviour
 			}
 			else
 			{
-				DogFight.CurrentMusic.ChangeSong(0, true);
+				DogFight.CurrentMusic.ChangeSong(this.SongIndex, true);
 			}
 		}
 	}
@@ -814,7 +814,7 @@ public class Level : MonoBehaviour
 		{
 			if(DogFight.CurrentMusic != null)
 			{
-				if(this.SongPlaylist.Length > 0 && DogFight.CurrentMusic.PlaylistCSV.Length != this.SongPlaylist.Length)
+				if(this.SongPlaylist.Length > 0 && DogFight.CurrentMusic.PlaylistCSV != this.SongPlaylist)
 				{
 					DogFight.CurrentMusic.PlaylistCSV = this.SongPlaylist;
 				}
@@ -889,11 +889,12 @@ public class Level : MonoBehaviour
 					else
 					{
 						dest.Health = destInfo.health;
+						this.destructibleObjects.Add(dest);
 					}
 				}
 				else
 				{
-					dest.Health = 0;
+					dest.Health = dest.DestroyDamage;
 					this.destructibleObjects.Add(dest);
 				}
 			}

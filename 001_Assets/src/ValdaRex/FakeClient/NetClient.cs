@@ -387,6 +387,8 @@ public class NetClient : MonoBehaviour {
      }
 
      public void SendAddDestroyedObject(int objID) {
+          if (isOffline) return;
+
           client.Command("add_deso", objID.ToString());
      }
 
@@ -434,6 +436,8 @@ public class NetClient : MonoBehaviour {
      }
 
      public void SendChangeWeapon(int weaponIndex) {
+          if (isOffline) return;
+
           client.Command("ch_we", weaponIndex.ToString());
      }
 
@@ -567,7 +571,7 @@ public class NetClient : MonoBehaviour {
      }
 
      public void Release() {
-          if (!isOffline) {
+          if (client != null) {
                isOffline = true;
 
                client.Dispose();
@@ -594,7 +598,8 @@ public class NetClient : MonoBehaviour {
      }
 
      private void OnDestroy() {
-          if (!isOffline && client!=null) {
+          DogFightClient.DogFightLogCallback -= new DogFightLogEventHandler(OnLog);
+          if (client!=null) {
                client.Dispose();
                client = null;
           }

@@ -171,6 +171,7 @@ public class Moveable : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
     {
+        if (!pEnabled) return;
         bool doUpdate = false;
         if (Time.time - updateTime > updateInterval)
         {

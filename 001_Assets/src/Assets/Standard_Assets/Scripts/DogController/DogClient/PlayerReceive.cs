@@ -47,7 +47,7 @@ public class DogNetworkReceive : MonoBehaviour {
 
             if (curUpdTime > 0) {
 
-                Vector3 newPos =  curDir;
+                Vector3 newPos =  curVel;
                 newPos *= Time.deltaTime;
                 Vector3 pos;
                 rigidbody.position = pos = rigidbody.position + newPos;

@@ -9,7 +9,9 @@ public class DogNetworkSend:MonoBehaviour {
     public float SendRateSeconds = 0.1f;
 
 	void Update () {
-		SendState();
+		if (Time.time - sendTime >= SendRateSeconds) {
+			SendState();
+		}
 	}
 
     public void SendState()
