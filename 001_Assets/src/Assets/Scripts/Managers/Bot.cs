@@ -68,9 +68,9 @@ public class Bot : MonoBehaviour {
         float accuracy = 10.0f;
         float dist = 80.0f;
 
-		if (dir < accuracy)
+		if (dir < accuracy && distanceToTarget < dist)
         {
-            if (!doFire && distanceToTarget < dist)
+            if (!doFire)
             {
                 doFire = true;
                 foreach (Gun gn in guns)

@@ -64,7 +64,7 @@ public class DogBot : MonoBehaviour {
         if (followPath)
         {
             dogController.rigidbody.position = trackPath.GetValueAtPos(0.0f);
-            dogController.rigidbody.rotation = Quaternion.LookRotation(dogController.rigidbody.position - trackPath.GetValueAtPos(1.0f), new Vector3(0.0f, 1.0f, 0.0f));
+            dogController.rigidbody.rotation = Quaternion.LookRotation(trackPath.GetValueAtPos(1.0f) - dogController.rigidbody.position, new Vector3(0.0f, 1.0f, 0.0f));
         }
 		
 	}
@@ -136,7 +136,7 @@ public class DogBot : MonoBehaviour {
             bool isPickUpItem = hit.collider.CompareTag("PickupItem");
             if (!isPickUpItem)
             {
-                float obstacleDist = Vector3.Distance(rbCenter, hit.collider.transform.position);
+                float obstacleDist = Vector3.Distance(rbCenter, hit.point);
                 if (obstacleDist < obstacleAvoidDistance)
                 {
                     if (!obstacleHit)
@@ -182,7 +182,7 @@ public class DogBot : MonoBehaviour {
 
         if ((Physics.Raycast(new Ray(rbCenterTarg, this.targetDir), out hit, obstacleDistance)))
         {
-            float obstacleDist = Vector3.Distance(rbCenter, hit.collider.transform.position);
+            float obstacleDist = Vector3.Distance(rbCenter, hit.point);
             obstacleObject = hit.collider.gameObject;
 
             if (obstacleDist < obstacleAvoidDistance)
@@ -230,7 +230,7 @@ public class DogBot : MonoBehaviour {
     {
         float angle = Vector2.Angle(from, vec);
 
-        float cross = Vector2.Dot(new Vector2(from.x, from.y), new Vector2(vec.y, vec.x));
+        float cross = Vector2.Dot(new Vector2(from.x, from.y), new Vector2(vec.y, -vec.x));
 
         if (cross < 0)
         {
@@ -308,12 +308,12 @@ public class DogBot : MonoBehaviour {
 				
 				if (angX > 180)
 				{
-					angX = -(angX - 180);
+					angX = angX - 360;
 				}
 				
 				if (angZ > 180)
 				{
-					angZ = -(angZ - 180);
+					angZ = angZ - 360;
 				}
 				
 				float angXA = Mathf.Abs(angZ);

@@ -90,7 +90,9 @@ public class Team : MonoBehaviour
         for (int i = 0; i < ActivePlayers.Count; i++) {
             DogController dc = ActivePlayers[i];
             float dist = Vector3.Distance(pos, dc.rigidbody.position);
-            distList.Add(dist, i);
+            if (!distList.ContainsKey(dist)) {
+                distList.Add(dist, i);
+            }
         }
 
         if (distList.Count > 0) {

@@ -56,12 +56,12 @@ public class DogBot_New : MonoBehaviour
         RaycastHit hit = new RaycastHit();
         if (Physics.Raycast(new Ray(rbCenterFront, this.rigidbody.transform.forward), out hit, obstacleDistance)) // front free ray
         {
-            float dist = Vector3.Distance(rbCenter, hit.collider.transform.position);
+            float dist = Vector3.Distance(rbCenter, hit.point);
             bool isDogObstacle = hit.collider.CompareTag("Dog");
             if (!obstacleWantedHit && dist < obstacleAvoidDistance)
             {
                 obstacleWantedHit = true;
-                int randInt = Random.Range(0, 3);
+                int randInt = Random.Range(0, 4);
                 switch (randInt)
                 {
                 case 0:
@@ -87,7 +87,7 @@ public class DogBot_New : MonoBehaviour
         {
             obstacleObject = hit.collider.gameObject;
             bool isDogObstacle = obstacleObject.CompareTag("Dog");
-            float dist = Vector3.Distance(rbCenter, obstacleObject.transform.position);
+            float dist = Vector3.Distance(rbCenter, hit.point);
             if (!isDogObstacle)
             {
                 if (dist < obstacleAvoidDistance)
@@ -146,7 +146,7 @@ public class DogBot_New : MonoBehaviour
     private float Vector2Angle(Vector2 from, Vector2 vec, VectorAxis axis)
     {
         float angle = Vector2.Angle(from, vec);
-        float sign = Vector2.Dot(new Vector2(from.x, from.y), new Vector2(vec.y, vec.x));
+        float sign = Vector2.Dot(new Vector2(from.x, from.y), new Vector2(vec.y, -vec.x));
         
         if (sign < 0)
         {
@@ -185,11 +185,11 @@ public class DogBot_New : MonoBehaviour
 
             if(angleX > 180)
             {
-                angleX = -(angleX - 180);
+                angleX = angleX - 360;
             }
             if(angleY >180)
             {
-                angleY = -(angleY - 180);
+                angleY = angleY - 360;
             }
 
             float angleYAbs = Mathf.Abs(angleY);

@@ -112,9 +112,9 @@ public class DogBot_Old : MonoBehaviour
         float maxDist = 2.0f;
         float mmaxDist = 4.0f;
         float mminDist = mmaxDist - 2.0f;
-        if (distanceToTarget < maxDistance)
+        if (distanceToTarget < maxDistance && distanceToTarget >= minDistance)
         {
-            dogController.Throttle = distanceToTarget / (maxDistance - minDistance) * vel + minThrottle;
+            dogController.Throttle = (distanceToTarget - minDistance) / (maxDistance - minDistance) * vel + minThrottle;
         } else
         {
             if (distanceToTarget < minDistance)
@@ -149,7 +149,7 @@ public class DogBot_Old : MonoBehaviour
 
     private void UpdateAvoidDirection()
     {
-        int rand = Random.Range(0, 2);
+        int rand = Random.Range(0, 3);
 
         switch (rand)
         {
@@ -178,7 +178,7 @@ public class DogBot_Old : MonoBehaviour
         {
 
 
-            if (dogController != null)
+            if (dogController != null && dogController.team != null)
             {
                 DogController targetDogController;
 
