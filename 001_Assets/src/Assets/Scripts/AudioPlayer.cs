@@ -34,6 +34,10 @@ public class AudioPlayer : MonoBehaviour
 
 	public void FadeOut(float seconds)
 	{
+		if(isStopping)
+		{
+			return;
+		}
 		isStopping = true;
 		fadeStartTime = Time.time;
 		fadeDuration = seconds;

@@ -261,6 +261,7 @@ public class DogController : MonoBehaviour
 
 		if (dogRollType == DogRollType.Back)
         {
+			camDist = -2.5f;
 			doRollAfter = 1f;
 			rollCamDuration = 1f;
 			rollRotDuration = 0.6f;
@@ -322,7 +323,8 @@ public class DogController : MonoBehaviour
         VelocitUpdateTime = Time.time - lastVelUpdate;
 
         Velocity = this.rigidbody.position - prevPos;
-        Velocity /= VelocitUpdateTime;
+        if (VelocitUpdateTime > 0)
+            Velocity /= VelocitUpdateTime;
 
         prevPos = this.rigidbody.position;
         lastVelUpdate = Time.time;
@@ -1239,7 +1241,7 @@ public class DogController : MonoBehaviour
 			}
 			if (Input.GetKeyDown(KeyCode.F))
 			{
-				DoRoll(DogRollType.Right);
+				DoRoll(DogRollType.Left);
 			}
 
 		}
@@ -1300,13 +1302,17 @@ public class DogController : MonoBehaviour
 			if (throttle < wantedThrottle)
 			{
 				throttle += delta * 0.3f;
+				if (throttle > wantedThrottle)
+				{
+					throttle = wantedThrottle;
+				}
 			}
 			if (throttle > wantedThrottle)
 			{
 				throttle -= delta * 0.3f;
-				if (throttle < 0)
+				if (throttle < wantedThrottle)
 				{
-					throttle = 0;
+					throttle = wantedThrottle;
 				}
 			}
 

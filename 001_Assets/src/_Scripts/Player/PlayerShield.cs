@@ -38,7 +38,7 @@ public class PlayerShield : MonoBehaviour
             float time = Time.time - burstStartTime;
             if (burstLength > time)
             {
-                burstLength += (burstLength - time);
+                burstLength += len;
             }
         }
         else
@@ -47,9 +47,9 @@ public class PlayerShield : MonoBehaviour
             burstLength = len;
             burstValue = val;
             doBurstValue = true;
+            wantedOpacity = val;
             if (!isVisible)
             {
-                wantedOpacity = val;
                 shTexRend.activeShields++;
                 shTexRend.running = true;
                 shieldMeshObject.SetActive(true);
@@ -74,8 +74,8 @@ public class PlayerShield : MonoBehaviour
 
     public void Show()
     {
-        if (isVisible) return;
         wantedOpacity = 1.0f;        
+        if (isVisible) return;
         shTexRend.activeShields++;
         shTexRend.running = true;
         shieldMeshObject.SetActive(true);
@@ -88,7 +88,7 @@ public class PlayerShield : MonoBehaviour
             }
             else
             {
-				shieldAudio.Play(false);
+				shieldAudio.Play(transform.position);
             }
         }
     }

@@ -235,10 +235,10 @@ public class DogAnim : MonoBehaviour {
             if (pHit && !animation.isPlaying)
             {
                 pHit = false;
-                animation.CrossFade("IdleWithGun", fadeDuration, PlayMode.StopAll);
+                animation.CrossFade(pWithGun ? "IdleWithGun" : "Idle", fadeDuration, PlayMode.StopAll);
                 if (playerShield != null)
                 {
-                    playerShield.animation.CrossFade("IdleWithGun", fadeDuration, PlayMode.StopAll);
+                    playerShield.animation.CrossFade(pWithGun ? "IdleWithGun" : "Idle", fadeDuration, PlayMode.StopAll);
                 }
             }
         }

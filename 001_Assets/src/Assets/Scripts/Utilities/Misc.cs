@@ -127,7 +127,7 @@ public sealed class Misc
 	{
 		string strFormat = "n" + precision.ToString();
 		
-		return "["+vec.x.ToString(strFormat)+", "+vec.y.ToString(strFormat)+", "+vec.z.ToString(strFormat)+"]";
+		return "["+vec.x.ToString(strFormat)+", "+vec.y.ToString(strFormat)+", "+vec.z.ToString(strFormat)+", "+vec.w.ToString(strFormat)+"]";
 	}
 	
 	public static string QuaternionToString(Quaternion vec)

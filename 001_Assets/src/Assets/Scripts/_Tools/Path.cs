@@ -251,6 +251,7 @@ public class Path : MonoBehaviour {
         }
         else
         {
+            lineRend = gameObject.GetComponent<LineRenderer>();
             if (lineRend != null)
             {
                 DestroyObject(lineRend);

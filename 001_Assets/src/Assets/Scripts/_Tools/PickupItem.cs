@@ -209,6 +209,7 @@ public class PickupItem : MonoBehaviour
     
     void Pickup(Collider other)
     {
+        if (!isEnabled) return;
         GameObject o = FindParentWithComponent(other.gameObject, typeof(DogController));
 
         if (o != null)

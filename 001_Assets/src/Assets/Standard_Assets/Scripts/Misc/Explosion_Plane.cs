@@ -103,7 +103,7 @@ public class Explosion_Plane : MonoBehaviour
 			ParticleSys.Play();
 		}
 
-		if(DogFight.Data.SoundEnabled && audio != null)
+		if(DogFight.Data != null && DogFight.Data.SoundEnabled && audio != null)
 			audio.PlayOneShot(audio.clip);
 	}
 

@@ -120,6 +120,9 @@ public class LevelTargetParticleSystem : MonoBehaviour
 
     void UpdateMaterials()
     {
+        if (particleGridMaterial == null) {
+            return;
+        }
         if (!matInstanceCreated) {
             particleGridMaterialInstance = (Material)GameObject.Instantiate(particleGridMaterial);
             this.particleSystem.renderer.material = particleGridMaterialInstance;
