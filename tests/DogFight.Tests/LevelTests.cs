@@ -8,9 +8,11 @@ using Destructible = Game::Destructible;
 using Difficulty = Game::AssemblyCSharp.Difficulty;
 using DogController = Game::DogController;
 using DogFight = Game::DogFight;
+using Gun = Game::Gun;
 using Level = Game::Level;
 using Misc = Game::Misc;
 using PickupItem = Game::PickupItem;
+using PlayerShield = Game::PlayerShield;
 using Team = Game::Team;
 
 namespace Tests
@@ -153,6 +155,28 @@ namespace Tests
             s.Frame(0.1f, 2);
             Transform guns = s.Player._jetpack.gunsParent.transform;
             Assert.InRange(Vector3.Angle(s.Player.FireTarget - guns.position, guns.forward), 0, 1);
+
+            // a burst of two shots from gun 0 while the fire button is up
+            s.Player.SetFireGuns(false);
+            s.Frame();
+            int shots = 0;
+            s.Player._jetpack.Guns[0].GunFire += (o, e) => shots++;
+            s.Player._jetpack.Guns[0].DoFire(2);
+            s.Frame(0.3f, 4);
+            Assert.Equal(2, shots);
+
+            // gun 3 fires its two barrels one at a time
+            ((GameObject)Resources.assets["Prefabs/JetpackGuns/Gun_03"]).GetComponent<Gun>().FireOneByOne = true;
+            s.Player.AddGunToInventory(3, 50);
+            s.Player.SetFireGuns(true);
+            s.Frame(0.1f, 3);
+            Assert.Single(s.Player._jetpack.Guns, g => g.Fire);
+
+            Bullet laser = LevelScene.Add<Bullet>("Laser", null); // a laser bullet shown is active
+            laser.gameObject.AddComponent<Game::LaserBeam>();
+            laser.MeshObject = LevelScene.Obj("_Mesh", laser.gameObject);
+            laser.Visible = true;
+            Assert.True(laser.gameObject.active);
         }
 
         [Fact]
@@ -161,7 +185,7 @@ namespace Tests
             Destructible[] des = new Destructible[3];
             LevelScene s = LevelScene.Start(sc =>
             {
-                float[] x = { 14, 12, 40 };
+                float[] x = { 18, 12, 40 };
                 for (int i = 0; i < 3; i++)
                 {
                     des[i] = LevelScene.Add<Destructible>("Rock", sc.Root);
@@ -177,11 +201,19 @@ namespace Tests
             prefab.AddComponent<MeshRenderer>().material.mainTexture = plane.Texture = new Texture2D { width = 256, height = 128 };
 
             s.DogFight.CreateExplosion(0, new Vector3(20, 0, 0), new Vector3(1, 1, 1), 10, 40);
-            Assert.Equal(80f, s.Player.Health);          // 40 * 5 / 10
+            Assert.Equal(80f, s.Player.Health);          // 40 * (1 - 5 / 10): the nearer, the more damage
             Assert.True(s.Player.rigidbody.velocity.x > 0);
-            Assert.True(des[0] == null);
+            Assert.True(des[0] == null);                 // 2 from the centre: 32
             Assert.Equal(new[] { des[1], des[2] }, s.Level.destructibleObjects);
-            Assert.Equal(new[] { 68f, 100f }, new[] { des[1].Health, des[2].Health });
+            Assert.Equal(new[] { 92f, 100f }, new[] { des[1].Health, des[2].Health });
+
+            Game::ProjectileShrapnel shrapnel = LevelScene.Add<Game::ProjectileShrapnel>("Shrapnel", null);
+            shrapnel.Damage = 40;
+            shrapnel.BlastRadius = 10;
+            Collider hit = LevelScene.Add<SphereCollider>("Wall", null);
+            hit.transform.position = new Vector3(27, 0, 0);
+            LevelScene.Call(shrapnel, "TriggerEnter", hit, 40f, false);
+            Assert.Equal(48f, s.Player.Health);          // 2 from the shrapnel's blast: 32
 
             GameObject boom = UnityEngine.Object.FindObjectsOfType(typeof(Game::Explosion)).Cast<Component>().Single(e => e.transform.position.x == 20).gameObject;
             for (int i = 0; i < 6; i++) LevelScene.Frame(0.15f, boom); // Start, then frames 0 to 4
@@ -239,6 +271,75 @@ namespace Tests
             s.Frame(0.1f, 20);
             Vector3 fwd = bot.transform.forward;
             Assert.True(fwd.x > 0.2f && Mathf.Abs(fwd.y) < 0.01f, "turned right, not up: " + fwd);
+        }
+
+        [Fact]
+        public void Shield_ShowAndANewBurstComeBackWhileItFadesOut()
+        {
+            LevelScene s = LevelScene.Start(1, 0);
+            PlayerShield shield = s.Player.playerShield;
+            GameObject mesh = shield.shieldMeshObject;
+            shield.Show();
+            s.Frame(0.1f, 10);
+            shield.Hide();
+            s.Frame();
+            shield.Show();
+            s.Frame(0.1f, 25);
+            Assert.True(mesh.active);
+
+            shield.Hide();
+            s.Frame(0.1f, 40);
+            Assert.False(mesh.active);
+            shield.ShowInterval(1, 0.5f);
+            s.Frame(0.1f, 6); // the burst is over and fading
+            shield.ShowInterval(1, 5);
+            s.Frame(0.1f, 25);
+            Assert.True(mesh.active);
+        }
+
+        [Fact]
+        public void OtherBots_StopFiringOutOfRange_SteerTheShortWay_AndWaitWithoutATeam()
+        {
+            LevelScene s = LevelScene.Start(1, 1);
+            s.Frame(0.1f, 2);
+            Gun botGun = s.Teams[1].ActivePlayers[0]._jetpack.Guns[0];
+            botGun.Fire = true;
+            DogFight df = DogFight.Current;
+            DogFight.Current = null;
+            botGun.Fire = false; // a team bot's gun stops with no match object
+            DogFight.Current = df;
+
+            // Bot: aims at the player's object and fires its guns only within 80 units
+            GameObject go = LevelScene.Obj("Bot", null);
+            go.AddComponent<Rigidbody>();
+            GameObject gunObj = (GameObject)UnityEngine.Object.Instantiate(Resources.assets["Prefabs/JetpackGuns/Gun_00"]);
+            gunObj.transform.parent = LevelScene.Obj("_Guns", go).transform;
+            gunObj.SendMessage("Start");
+            Gun gun = gunObj.GetComponent<Gun>();
+            gun.Jetpack = s.Player._jetpack;
+            Game::Bot bot = go.AddComponent<Game::Bot>();
+            LevelScene.Call(bot, "Start");
+            s.Player.rigidbody.position = new Vector3(0, 0, 30);
+            LevelScene.Call(bot, "Update");
+            Assert.True(gun.Fire);
+            s.Player.rigidbody.position = new Vector3(0, 0, 300); // still straight ahead, out of range
+            LevelScene.Call(bot, "Update");
+            Assert.False(gun.Fire);
+
+            // DogBot_New, turned 5 degrees left of the player ahead: a small turn right
+            s.Player.rigidbody.position = new Vector3(0, 0, 20);
+            DogController dog = LevelScene.Dog("New").GetComponent<DogController>();
+            dog.team = s.Teams[1];
+            dog.rigidbody.rotation = Quaternion.Euler(0, 355, 0);
+            Game::DogBot_New botNew = dog.gameObject.AddComponent<Game::DogBot_New>();
+            LevelScene.Call(botNew, "Start");
+            LevelScene.Call(botNew, "Update");
+            Assert.Equal(-0.1f, dog.botAcceleration.y, 3);
+
+            dog.team = null; // DogBot_Old with no team and no target waits
+            Game::DogBot_Old botOld = dog.gameObject.AddComponent<Game::DogBot_Old>();
+            LevelScene.Call(botOld, "Start");
+            LevelScene.Call(botOld, "Update");
         }
 
         [Fact]

@@ -159,7 +159,8 @@ namespace Tests
             MenuWithButtons main = Open<MenuWithButtons>("Menu_Main");
             Button(main, ButtonAction.SendMessage, "_Menu_Settings.OnDoneClick").OnClick(); // no such script here: back
             Assert.True(main == null);
-            Assert.Equal(new[] { "Menu_Main" }, Application.loadedLevels);
+            Assert.Empty(Application.loadedLevels); // that menu was the way back: the menus close
+            Assert.False(Menu.MenuManager.MenuCamera.gameObject.active);
         }
 
         [Fact]

@@ -5,16 +5,19 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Pixel.Server.Clients;
 using UnityEngine;
 using Xunit;
 using DogController = Game::DogController;
 using DogFight = Game::DogFight;
+using Destructible = Game::Destructible;
 using DogNetworkReceive = Game::DogNetworkReceive;
 using Level = Game::Level;
 using MenuButton = Game::_Menu_Button;
 using MenuMain = Game::_Menu_Main;
+using MenuMultiplayer = Game::_Menu_Multiplayer;
 using Moveable = Game::Moveable;
 using MoveableData = Game::MoveableData;
 using NetClient = Game::NetClient;
@@ -102,12 +105,25 @@ namespace Tests
             menu.SendMessage("Start");
             Assert.True(DogFight.netClient.IsOffline);
             Assert.False(button.IsEnabled);
+            DogFight.netClient.SendChangeWeapon(1); // offline: nothing is sent
+            DogFight.netClient.SendAddDestroyedObject(3);
 
             peers.Add(new Peer { Net = DogFight.netClient, Df = df });
             DogFight.netClient.port = Fx.Port;
             DogFight.netClient.Connect(NetClient.ConnectionTarget.local);
             Assert.True(button.IsEnabled);
             Until(() => df.CurrentPlayerID == 1);
+            menu.SendMessage("OnDestroy"); // the menu is left: it no longer listens to the client
+            Assert.Null(Handlers(DogFight.netClient, "ConnectedStateChanged"));
+        }
+
+        static Delegate Handlers(NetClient net, string evt) { return (Delegate)typeof(NetClient).GetField(evt, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(net); }
+
+        static MenuButton Button(GameObject menu, string name)
+        {
+            MenuButton b = LevelScene.Add<MenuButton>(name, menu);
+            b.buttonTexture = b.gameObject.AddComponent<GUITexture>();
+            return b;
         }
 
         [Fact]
@@ -125,6 +141,17 @@ namespace Tests
             Until(() => b.Net.gamePlayers.Count == 1);
             Assert.Equal("Player", b.Net.gamePlayers[0].Name);
             Assert.Equal(new[] { "games", "game_players" }, loaded);
+
+            b.Use();
+            GameObject go = new GameObject("Menu_Multiplayer"); // b's multiplayer menu lists the game, then is left
+            MenuMultiplayer menu = go.AddComponent<MenuMultiplayer>();
+            menu.GameListRefreshButton = Button(go, "Refresh");
+            menu.GameListJoinButton = Button(go, "Join");
+            menu.GameListCreateButton = Button(go, "Create");
+            menu.SendMessage("Start");
+            Until(() => menu.GameListJoinButton.IsEnabled);
+            menu.SendMessage("OnDestroy");
+            Assert.Equal(new Delegate[] { (NetClient.NetClientDataLoaded)loaded.Add }, Handlers(b.Net, "DataLoaded").GetInvocationList());
         }
 
         [Fact]
@@ -160,6 +187,7 @@ namespace Tests
                 // the level's GUI starts before the level (which hides it until the network start)
                 LevelScene.Frame(0, sc.Level.GUIPlayer.transform.Cast<Transform>().Select(t => t.gameObject).ToArray());
                 LevelScene.Add<Rigidbody>("Box", sc.Root).gameObject.AddComponent<Moveable>();
+                for (int i = 0; i < 2; i++) LevelScene.Add<Destructible>("Rock" + i, sc.Root).gameObject.tag = "Destructible";
                 b = Connect();
                 CreateAndList(b, a);
                 b.Use().Net.JoinGame(1);
@@ -170,6 +198,8 @@ namespace Tests
                 b.Level.playerController.playerID = b.Df.CurrentPlayerID;
                 b.Net.SendChangeWeapon(2); // a joins to find b holding gun 2
                 Until(() => PixelServerDogFightClient.dataSet.FindGameByID(1).FindPlayerByID(b.Df.CurrentPlayerID).DogWeapon == 2);
+                b.Net.SendDestructibleHealth(0, 40); // rock 0 is hit before a joins
+                Until(() => PixelServerDogFightClient.dataSet.FindGameByID(1).destructibles.Count == 1);
                 a.Use().Net.JoinGame(1);
                 Until(() => a.Df.IsNetworkGame);
                 a.Use();
@@ -189,13 +219,16 @@ namespace Tests
             (Peer a, Peer b, LevelScene s, DogController d) = InMatch();
             DogController bDog = b.Level.playerController;
             Assert.Equal("Gun_02", d._jetpack.Guns[0].GunName);
+            Assert.Equal(2, a.Level.destructibleObjects.Count); // the hit rock and the intact one
 
             bDog.rigidbody.position = new Vector3(5, 6, 7);
+            bDog.Velocity = new Vector3(10, 0, 0);
+            bDog.VelocitUpdateTime = 1;
             Until(() => !b.Net.client.SendingData);
             b.Use().Net.SendPlayerState(bDog);
             Until(() => d.GetComponent<DogNetworkReceive>().stateChanged);
             s.Frame();
-            Assert.Equal(new Vector3(5, 6, 7), d.rigidbody.position);
+            Assert.Equal(new Vector3(6, 6, 7), d.rigidbody.position); // moved on at its speed for 0.1 s
 
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // the two machines write and read numbers their own ways
