@@ -10,8 +10,6 @@ namespace Pixel.Server
     public class PixelServerClient : IDisposable
     {
 
-        byte[] prevData = new byte[] { };
-
         internal PixelServer server;
         internal TcpClient tcpCl;
         private Thread clientThread;
@@ -41,7 +39,6 @@ namespace Pixel.Server
                     byte[] data = new byte[tcpCl.Available];
                     EndPoint remote = tcpCl.Client.RemoteEndPoint;
                     tcpCl.Client.ReceiveFrom(data, 0, data.Length, SocketFlags.None, ref remote);
-                    prevData = data;
                     lock (server) { OnDataReceived(data); }
                 }
                 Thread.Sleep(1);
