@@ -52,7 +52,7 @@ namespace PxAnim {
                 vKey.pValueEnd = vKey.pValue;
             }
 
-            UpadateKeys();
+            UpdateKeys();
         }
 
         internal void KeyTimeChanged( ValueKey vKey ) {
@@ -60,7 +60,7 @@ namespace PxAnim {
             int index = FindNextIndexByTime( vKey.pTime );
             Insert( index, vKey );
 
-            UpadateKeys();
+            UpdateKeys();
         }
 
         #endregion
@@ -104,7 +104,7 @@ namespace PxAnim {
             return ( index == 0 && this[ 0 ].pTime > time ) ? 0 : index + 1;
         }
 
-        protected internal virtual void UpadateKeys() {
+        protected internal virtual void UpdateKeys() {
             if ( Count == 0 ) {
                 pParentAnimation.pDuration = 0;
                 return;
@@ -152,18 +152,18 @@ namespace PxAnim {
         protected override void OnInsertComplete( int index, object value ) {
             ((ValueKey)value).pParentColl = this;
             base.OnInsertComplete( index, value );
-            UpadateKeys();
+            UpdateKeys();
         }
 
         protected override void OnRemoveComplete( int index, object value ) {
             ((ValueKey)value).pParentColl = null;
             base.OnRemoveComplete( index, value );
-            UpadateKeys();
+            UpdateKeys();
         }
 
         protected override void OnClearComplete() {
             base.OnClearComplete();
-            UpadateKeys();
+            UpdateKeys();
         }
     }
 }

@@ -51,7 +51,7 @@ namespace PxAnim
                     key.yKey.pValueEnd = key.yKey.pValue;
                     key.zKey.pValueEnd = key.zKey.pValue;
                 }
-                this.UpadateKeys();
+                this.UpdateKeys();
                 key.UpdateDistance();
             }
 
@@ -64,7 +64,7 @@ namespace PxAnim
                 set
                 {
                     base.List[index] = value;
-                    this.UpadateKeys();
+                    this.UpdateKeys();
                 }
             }
 
@@ -90,7 +90,7 @@ namespace PxAnim
                 return base.List.Contains(value);
             }
 
-            protected internal override void UpadateKeys()
+            protected internal override void UpdateKeys()
             {
                 if (base.Count == 0)
                 {
@@ -218,7 +218,7 @@ namespace PxAnim
         }
         public void UpdateKeys()
         {
-            keys.UpadateKeys();
+            keys.UpdateKeys();
         }
 
     }
