@@ -118,8 +118,7 @@ namespace PxAnim {
                 return;
             }
 
-            Single start = this[ 0 ].pTime;
-            Single end = start;
+            Single end = this[ 0 ].pTime;
             for ( int i = 0; i < Count; i++ ) {
                 ValueKey key = this[ i ];
                 ValueKey nextKey = null;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PxAnim;
 using UnityEngine;
 namespace PxAnim
 {
@@ -18,7 +17,7 @@ namespace PxAnim
             public string GetInfo()
             {
                 string s = "";
-                string newLine ="" +(char)13+ (char)10;
+                string newLine = "\r\n";
                 s += "Count: " + this.Count.ToString() + newLine;
                 foreach (Vector3Key key in this)
                 {
@@ -33,7 +32,7 @@ namespace PxAnim
             }
 
 
-            internal override void KeyValueChanged(PxAnim.ValueKey vKey)
+            internal override void KeyValueChanged(ValueKey vKey)
             {
                 Vector3Key key = (Vector3Key)vKey;
                 int index = base.IndexOf(vKey);
@@ -70,9 +69,9 @@ namespace PxAnim
 
             public int Add(Vector3Key value)
             {
-                int num = this.FindNextIndexByTime(value.pTime);
-                base.List.Insert(num, value);
-                return num;
+                int index = this.FindNextIndexByTime(value.pTime);
+                base.List.Insert(index, value);
+                return index;
             }
 
             public int IndexOf(Vector3Key value)
@@ -114,56 +113,55 @@ namespace PxAnim
                     return;
                 }
 
-                float durationMax = this[0].pTime;
-                float pTimeEnd = durationMax;
+                float end = this[0].pTime;
                 float distanceTotal = 0;
                 for (int i = 0; i < base.Count; i++)
                 {
-                    Vector3Key key2 = this[i];
-                    Vector3Key key = null;
+                    Vector3Key key = this[i];
+                    Vector3Key nextKey = null;
 
                     if (i < base.Count - 1)
                     {
-                        key = this[i + 1];
-                        key2.pDuration = key.pTime - key2.pTime;
-                        key2.yKey.pDuration = key.yKey.pTime - key2.yKey.pTime;
-                        key2.zKey.pDuration = key.zKey.pTime - key2.zKey.pTime;
+                        nextKey = this[i + 1];
+                        key.pDuration = nextKey.pTime - key.pTime;
+                        key.yKey.pDuration = nextKey.yKey.pTime - key.yKey.pTime;
+                        key.zKey.pDuration = nextKey.zKey.pTime - key.zKey.pTime;
 
-                        key2.pTimeEnd = key.pTime;
-                        key2.yKey.pTimeEnd = key.yKey.pTime;
-                        key2.zKey.pTimeEnd = key.zKey.pTime;
+                        key.pTimeEnd = nextKey.pTime;
+                        key.yKey.pTimeEnd = nextKey.yKey.pTime;
+                        key.zKey.pTimeEnd = nextKey.zKey.pTime;
 
-                        key2.pValueEnd = key.pValue;
-                        key2.yKey.pValueEnd = key.yKey.pValue;
-                        key2.zKey.pValueEnd = key.zKey.pValue;
+                        key.pValueEnd = nextKey.pValue;
+                        key.yKey.pValueEnd = nextKey.yKey.pValue;
+                        key.zKey.pValueEnd = nextKey.zKey.pValue;
                     }
                     if (i == base.Count - 1)
                     {
-                        key2.pTimeEnd = key2.pTime;
-                        key2.yKey.pTimeEnd = key2.yKey.pTime;
-                        key2.zKey.pTimeEnd = key2.zKey.pTime;
-                        key2.pDuration = 0;
-                        key2.yKey.pDuration = 0;
-                        key2.zKey.pDuration = 0;
-                        key2.pValueEnd = key2.pValue;
-                        key2.yKey.pValueEnd = key2.yKey.pValue;
-                        key2.zKey.pValueEnd = key2.zKey.pValue;
+                        key.pTimeEnd = key.pTime;
+                        key.yKey.pTimeEnd = key.yKey.pTime;
+                        key.zKey.pTimeEnd = key.zKey.pTime;
+                        key.pDuration = 0;
+                        key.yKey.pDuration = 0;
+                        key.zKey.pDuration = 0;
+                        key.pValueEnd = key.pValue;
+                        key.yKey.pValueEnd = key.yKey.pValue;
+                        key.zKey.pValueEnd = key.zKey.pValue;
                     }
                     else
                     {
-                        key2.pValueFactor = key2.pDuration == 0 ? 0 : (key2.pValueEnd - key2.pValue) / key2.pDuration;
-                        key2.yKey.pValueFactor = key2.yKey.pDuration == 0 ? 0 : (key2.yKey.pValueEnd - key2.yKey.pValue) / key2.yKey.pDuration;
-                        key2.zKey.pValueFactor = key2.zKey.pDuration == 0 ? 0 : (key2.zKey.pValueEnd - key2.zKey.pValue) / key2.zKey.pDuration;
+                        key.pValueFactor = key.pDuration == 0 ? 0 : (key.pValueEnd - key.pValue) / key.pDuration;
+                        key.yKey.pValueFactor = key.yKey.pDuration == 0 ? 0 : (key.yKey.pValueEnd - key.yKey.pValue) / key.yKey.pDuration;
+                        key.zKey.pValueFactor = key.zKey.pDuration == 0 ? 0 : (key.zKey.pValueEnd - key.zKey.pValue) / key.zKey.pDuration;
 
-                        if (key != null)
-                            pTimeEnd = key.pTime;
+                        if (nextKey != null)
+                            end = nextKey.pTime;
 
                     }
-                    key2.UpdateDistance();
-                    distanceTotal += key2.Distance;
+                    key.UpdateDistance();
+                    distanceTotal += key.Distance;
                 }
                 totalDistance = distanceTotal;
-                this.pParentAnimation.pDuration = pTimeEnd;
+                this.pParentAnimation.pDuration = end;
             }
         }
 
