@@ -1,4 +1,3 @@
-using PxAnim;
 namespace PxAnim
 {
     /// <summary>

@@ -40,9 +40,9 @@ namespace PxAnim {
         }
 
         public void UpdateDistance() {
-            Vector3 start = new Vector3( pValueEnd - pValue, yKey.pValueEnd - yKey.pValue, zKey.pValueEnd - zKey.pValue );
+            Vector3 offset = new Vector3( pValueEnd - pValue, yKey.pValueEnd - yKey.pValue, zKey.pValueEnd - zKey.pValue );
 
-            distance = start.magnitude;
+            distance = offset.magnitude;
         }
 
         public override float Time {
