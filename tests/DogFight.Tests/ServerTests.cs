@@ -202,7 +202,7 @@ namespace Tests
             {
                 Assert.Equal(1.5f, ((PlayerStateReq)XmlData.ObjectFromXml(XmlData.GetObjectXml(new PlayerStateReq { UpdateTime = 1.5f }), typeof(PlayerStateReq))).UpdateTime);
                 Assert.Equal("1234,5000", Conv.SingleToStr(1234.5f));
-                Assert.Equal(1234.5f, Conv.StringToSigle(Conv.SingleToStr(1234.5f)));
+                Assert.Equal(1234.5f, Conv.StringToSingle(Conv.SingleToStr(1234.5f)));
                 PlayerStateReq r = PlayerStateReq.FromXml(new PlayerStateReq(new Vector3(1234.5f, -2, 3), new Quaternion(0, 0, 0, 1), new Vector3(), new Vector3(), 1500).GetXml());
                 Assert.Equal((1234.5f, -2f, 1f, 1500f), (r.Position.x, r.Position.y, r.Rotation.w, r.UpdateTime));
             }

@@ -244,7 +244,7 @@ namespace Pixel.Server.Clients
                                 }
                                 if (cg == null) break;
 
-                                string gameStat = GetGameStatxXML(cg);
+                                string gameStat = GetGameStatsXml(cg);
                                 Send(dataStr.GetCommand("game_stats", gameStat));
                                 
                             }
@@ -276,7 +276,7 @@ namespace Pixel.Server.Clients
                                     {
                                         kp.Kills++;
                                         kp.client.Send(
-                                            dataStr.GetCommand("game_stats", GetGameStatxXML(player.game)));
+                                            dataStr.GetCommand("game_stats", GetGameStatsXml(player.game)));
                                     }
                                 }                                
                             }
@@ -589,7 +589,7 @@ namespace Pixel.Server.Clients
             base.Dispose();            
         }
 
-        private string GetGameStatxXML(Data.Game cg)
+        private string GetGameStatsXml(Data.Game cg)
         {
             string gameStat = "";
 

@@ -51,7 +51,7 @@ namespace Pixel.Server.Utils
 			return res.ToArray();
 		}
 		
-		public static float StringToSigle(string valStr)
+		public static float StringToSingle(string valStr)
 		{
 			string _valStr = valStr.Replace(dec, deci);
 			return Convert.ToSingle(_valStr, CultureInfo.InvariantCulture);

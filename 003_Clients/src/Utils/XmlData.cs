@@ -99,7 +99,7 @@ namespace Pixel.Server.Utils
 				switch (info.FieldType.Name)
 				{
 					case "Single":
-						info.SetValue(obj, Conv.StringToSigle(ch.InnerText));
+						info.SetValue(obj, Conv.StringToSingle(ch.InnerText));
 						break;
 					
 					case "Int32":
@@ -173,19 +173,19 @@ namespace Pixel.Server.Utils
 		public static Vector3 XmlNodeToVector3(XmlNode xn)
 		{
 			return new Vector3(
-				  Conv.StringToSigle(xn.Attributes["x"].Value)
-				, Conv.StringToSigle(xn.Attributes["y"].Value)
-				, Conv.StringToSigle(xn.Attributes["z"].Value)
+				  Conv.StringToSingle(xn.Attributes["x"].Value)
+				, Conv.StringToSingle(xn.Attributes["y"].Value)
+				, Conv.StringToSingle(xn.Attributes["z"].Value)
 			);
 		}
 		
-		public static Quaternion XmlNodeToQuatrnion(XmlNode xn)
+		public static Quaternion XmlNodeToQuaternion(XmlNode xn)
 		{
 			return new Quaternion(
-				  Conv.StringToSigle(xn.Attributes["x"].Value)
-				, Conv.StringToSigle(xn.Attributes["y"].Value)
-				, Conv.StringToSigle(xn.Attributes["z"].Value)
-				, Conv.StringToSigle(xn.Attributes["w"].Value)
+				  Conv.StringToSingle(xn.Attributes["x"].Value)
+				, Conv.StringToSingle(xn.Attributes["y"].Value)
+				, Conv.StringToSingle(xn.Attributes["z"].Value)
+				, Conv.StringToSingle(xn.Attributes["w"].Value)
 			);
 		}
 	}

@@ -63,10 +63,10 @@ namespace Pixel.Server.Clients.DogFight.Data.Requests
 			PlayerStateReq res = new PlayerStateReq
 			(
 				  XmlData.XmlNodeToVector3(doc.FirstChild.ChildNodes[0])
-				, XmlData.XmlNodeToQuatrnion(doc.FirstChild.ChildNodes[1])
+				, XmlData.XmlNodeToQuaternion(doc.FirstChild.ChildNodes[1])
 				, XmlData.XmlNodeToVector3(doc.FirstChild.ChildNodes[2])
 				, XmlData.XmlNodeToVector3(doc.FirstChild.ChildNodes[3])
-				, Conv.StringToSigle(doc.FirstChild.Attributes["t"].Value)
+				, Conv.StringToSingle(doc.FirstChild.Attributes["t"].Value)
 			);
 			
 			return res;
