@@ -13,7 +13,6 @@ namespace Pixel.Server
         internal PixelServer server;
         internal TcpClient tcpCl;
         private Thread clientThread;
-        int nrec;
         internal bool pSendingData = false;
 
         public PixelServerClient(PixelServer pixelServer, TcpClient tcpClient)
@@ -31,8 +30,8 @@ namespace Pixel.Server
 
         private void ClientThreadProc()
         {
-            bool x = IsTcpClientConnected(tcpCl);
-            while (x)
+            bool connected = IsTcpClientConnected(tcpCl);
+            while (connected)
             {
                 if (tcpCl.Available > 0)
                 {
@@ -42,7 +41,7 @@ namespace Pixel.Server
                     lock (server) { OnDataReceived(data); }
                 }
                 Thread.Sleep(1);
-                x = IsTcpClientConnected(tcpCl);
+                connected = IsTcpClientConnected(tcpCl);
             }
             lock (server) { server.RaiseClientDisconnected(this); }
         }

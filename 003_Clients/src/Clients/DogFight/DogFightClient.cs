@@ -14,8 +14,6 @@ namespace Pixel.Server.Clients.DogFight
         internal TcpClient tcpCl;
         private DogFightDataStream dataStr;
         private DogFightDataEventHandler dataHandler;
-        private Thread mainThread;
-        IAsyncResult res;
         private NetworkStream netStr;
         private bool isConnected = false;
         private bool isInit = false;
@@ -35,7 +33,6 @@ namespace Pixel.Server.Clients.DogFight
 
         public DogFightClient(TcpClient tcpClient)
         {
-            mainThread = Thread.CurrentThread;
             dataHandler = OnData;
             dataStr = new DogFightDataStream(dataHandler);
 
@@ -78,7 +75,6 @@ namespace Pixel.Server.Clients.DogFight
         {
             TcpClient tcpClient = new TcpClient();
             IAsyncResult ar = tcpClient.BeginConnect(host, port, null, null);
-            System.Threading.WaitHandle wh = ar.AsyncWaitHandle;
             if (!ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(waitSeconds), false))
             {
                 tcpClient.Close();
@@ -87,8 +83,7 @@ namespace Pixel.Server.Clients.DogFight
 
             try { tcpClient.EndConnect(ar); }
             catch (Exception) { tcpClient.Close(); throw; }
-            DogFightClient cl = new DogFightClient(tcpClient);
-            return cl;
+            return new DogFightClient(tcpClient);
         }
 
         private void DataSent(IAsyncResult iar)
