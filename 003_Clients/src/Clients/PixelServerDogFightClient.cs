@@ -14,10 +14,10 @@ namespace Pixel.Server.Clients
 {
     public class PixelServerDogFightClient : PixelServerClient
     {
-        public static Pixel.Server.Clients.DogFight.Data.DogFightData dataSet;
+        public static Data.DogFightData dataSet;
         DogFight.DogFightDataStream dataStr;
 
-        Pixel.Server.Clients.DogFight.Data.Player player = new Pixel.Server.Clients.DogFight.Data.Player();
+        Data.Player player = new Data.Player();
 
         DogFight.DogFightDataEventHandler dataHandler;
 
@@ -50,7 +50,7 @@ namespace Pixel.Server.Clients
                     DogFight.DogFightDataStream.Data_Command cmd = (DogFight.DogFightDataStream.Data_Command)e.pDataObj;
                     switch (cmd.Name)
                     {
-                        #region destuctible_hit
+                        #region destructible_hit
                         case "des_he":
                             {
                                 string[] args = cmd.Args.Split(';');
@@ -74,9 +74,9 @@ namespace Pixel.Server.Clients
                         #region movable_destruction
                         case "mvb_des":
                             {
-                                int pid = Convert.ToInt32(cmd.Args);
+                                int id = Convert.ToInt32(cmd.Args);
 
-                                Data.Movable m = this.player.game.FindMovableById(pid);
+                                Data.Movable m = this.player.game.FindMovableById(id);
                                 if (m != null)
                                 {
                                     player.game.movables.Remove(m);
@@ -110,25 +110,25 @@ namespace Pixel.Server.Clients
                                 for(int i = 0; i<iCount; i++)
                                 {
                                     int id = BitConverter.ToInt32(data, pos);
-                                    Data.Requests.Vector3 v1 = Utils.Conv.Vector3FromByteArray(data, 4 + pos);
-                                    Data.Requests.Quaternion q1 = Utils.Conv.QuaternionFromByteArray(data, 16 + pos);
-                                    Data.Requests.Vector3 v2 = Utils.Conv.Vector3FromByteArray(data, 32 + pos);
-                                    Data.Requests.Vector3 v3 = Utils.Conv.Vector3FromByteArray(data, 44 + pos);
+                                    Data.Requests.Vector3 position = Utils.Conv.Vector3FromByteArray(data, 4 + pos);
+                                    Data.Requests.Quaternion rotation = Utils.Conv.QuaternionFromByteArray(data, 16 + pos);
+                                    Data.Requests.Vector3 velocity = Utils.Conv.Vector3FromByteArray(data, 32 + pos);
+                                    Data.Requests.Vector3 angularVelocity = Utils.Conv.Vector3FromByteArray(data, 44 + pos);
                                     pos += 56;
 
                                     Data.Movable m = player.game.FindMovableById(id);
 
                                     if (m == null)
                                     {
-                                        m = new Data.Movable(id, v1, q1, v2, v3);
+                                        m = new Data.Movable(id, position, rotation, velocity, angularVelocity);
                                         player.game.movables.Add(m);
                                     }
                                     else
                                     {
-                                        m.pos = v1;
-                                        m.rot = q1;
-                                        m.vel = v2;
-                                        m.angvel = v3;
+                                        m.pos = position;
+                                        m.rot = rotation;
+                                        m.vel = velocity;
+                                        m.angvel = angularVelocity;
                                     }
 
                                     foreach (Data.Player p in player.game.Players)
@@ -177,8 +177,8 @@ namespace Pixel.Server.Clients
                                     {
                                         level_info += Utils.XmlData.GetObjectXml(p);                        
                                        
-                                        string en1 = Utils.XmlData.GetObjectXml(player);
-                                        p.client.Send(dataStr.GetCommand("level_adde", en1));
+                                        string playerXml = Utils.XmlData.GetObjectXml(player);
+                                        p.client.Send(dataStr.GetCommand("level_adde", playerXml));
                                     }
                                 }               
                                 level_info += "</enemies>";

@@ -59,7 +59,7 @@ namespace Pixel.Server.Utils
 		
 		public static string SingleToStr(float val)
 		{
-			string res = val.ToString("f4", CultureInfo.InvariantCulture).Replace('.', ',').Replace(" ", ""); ;
+			string res = val.ToString("f4", CultureInfo.InvariantCulture).Replace('.', ',').Replace(" ", "");
 			return res;
 		}
 		

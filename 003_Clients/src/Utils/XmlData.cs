@@ -13,7 +13,7 @@ namespace Pixel.Server.Utils
 		public static bool UseNewLine = true;
 		public static bool UseIndent = true;
 		
-		internal static string nlStr = "" + '\r' + '\n';
+		internal static string nlStr = "\r\n";
 		internal static string inStr = "   ";
 		
 		

@@ -223,9 +223,9 @@ namespace Pixel.Server.Clients.DogFight.Data
             if (!File.Exists(filePath)) { return; }
 
             FileStream fileStr = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.None);
-            BinaryReader binWr = new BinaryReader(fileStr);
+            BinaryReader binRd = new BinaryReader(fileStr);
 
-            string xmlStr = new String(binWr.ReadChars((int)fileStr.Length));
+            string xmlStr = new String(binRd.ReadChars((int)fileStr.Length));
             fileStr.Close(); fileStr.Dispose();
 
             SetDataXml(xmlStr);
