@@ -8,8 +8,8 @@ namespace Pixel.Server.Utils
 {
 	public sealed class Conv
 	{
-		public static char dec = ',';
-		public static char deci = '.';
+		public static char decimalComma = ',';
+		public static char decimalPoint = '.';
 		public static Quaternion QuaternionFromByteArray(byte[] data, int startIndex)
 		{
 			return new Quaternion(
@@ -53,7 +53,7 @@ namespace Pixel.Server.Utils
 		
 		public static float StringToSingle(string valStr)
 		{
-			string _valStr = valStr.Replace(dec, deci);
+			string _valStr = valStr.Replace(decimalComma, decimalPoint);
 			return Convert.ToSingle(_valStr, CultureInfo.InvariantCulture);
 		}
 		
