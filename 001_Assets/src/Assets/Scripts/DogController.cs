@@ -193,13 +193,11 @@ public class DogController : MonoBehaviour
     }
 
     Vector3 curAcc = new Vector3();
-	Vector2 touchStart = new Vector2();
 
 	public float maxSpeed = 10.0f;
 	
 	private int nJets = 3;
 	internal int curJetInd = -1;
-	private int nGuns = 4;
 
 	public float TurnThrottleAmount = 0.3f;
 
