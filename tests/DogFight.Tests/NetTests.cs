@@ -223,7 +223,7 @@ namespace Tests
 
             bDog.rigidbody.position = new Vector3(5, 6, 7);
             bDog.Velocity = new Vector3(10, 0, 0);
-            bDog.VelocitUpdateTime = 1;
+            bDog.VelocityUpdateTime = 1;
             Until(() => !b.Net.client.SendingData);
             b.Use().Net.SendPlayerState(bDog);
             Until(() => d.GetComponent<DogNetworkReceive>().stateChanged);

@@ -225,7 +225,7 @@ public class DogController : MonoBehaviour
 	}
 
 	private bool prevPosSet = false;
-	internal float VelocitUpdateTime;
+	internal float VelocityUpdateTime;
 	private float lastVelUpdate = 0;
 
 	public GUITexture PlayerTargetGUITexture;
@@ -318,11 +318,11 @@ public class DogController : MonoBehaviour
             lastVelUpdate = Time.time;
         }
 
-        VelocitUpdateTime = Time.time - lastVelUpdate;
+        VelocityUpdateTime = Time.time - lastVelUpdate;
 
         Velocity = this.rigidbody.position - prevPos;
-        if (VelocitUpdateTime > 0)
-            Velocity /= VelocitUpdateTime;
+        if (VelocityUpdateTime > 0)
+            Velocity /= VelocityUpdateTime;
 
         prevPos = this.rigidbody.position;
         lastVelUpdate = Time.time;

@@ -447,7 +447,7 @@ public class NetClient : MonoBehaviour {
 
           Vector3 angVel = dogCont.curRotationAcceleration;
 
-          PlayerStateReq pst = new PlayerStateReq(Conv.Vector3ToReqVector3(dogCont.rigidbody.position), Conv.QuaternionToReqQuaternion(dogCont.rigidbody.rotation), Conv.Vector3ToReqVector3(dogCont.Velocity), Conv.Vector3ToReqVector3(angVel), dogCont.VelocitUpdateTime);
+          PlayerStateReq pst = new PlayerStateReq(Conv.Vector3ToReqVector3(dogCont.rigidbody.position), Conv.QuaternionToReqQuaternion(dogCont.rigidbody.rotation), Conv.Vector3ToReqVector3(dogCont.Velocity), Conv.Vector3ToReqVector3(angVel), dogCont.VelocityUpdateTime);
 
           client.Command("pl_st", ServerConv.ByteArrayToString(pst.GetData()));
      }
