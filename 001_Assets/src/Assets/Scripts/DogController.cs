@@ -600,11 +600,11 @@ public class DogController : MonoBehaviour
             if (source != null)
             {
 				DogFight.Current.CreateExplosion(0, this.gameObject.transform.position, this.gameObject.transform.localScale, 2, 0);
-				int fGun = source.inventoryItems[source.curGunInd].gunIndex;
+				int sourceGunIndex = source.inventoryItems[source.curGunInd].gunIndex;
 
-				if (fGun > 0)
+				if (sourceGunIndex > 0)
 				{
-					source._jetpack.ChangeGun(fGun);
+					source._jetpack.ChangeGun(sourceGunIndex);
 				}
 			}
 			if (IsPlayer)
@@ -869,7 +869,7 @@ public class DogController : MonoBehaviour
 			hasJetpack = _jetpack != null;
 
 			bool visible = pVisible && jpVisible;
-			bool visibleAndPVisible = pVisible && !visible;
+			bool visibleWithoutJetpack = pVisible && !visible;
 
 			if (hasJetpack)
             {
@@ -909,10 +909,10 @@ public class DogController : MonoBehaviour
 
                 if (dogObject != null)
                 {
-                    dogObject.transform.FindChild("Body").gameObject.SetActiveRecursively(visibleAndPVisible);
-                    dogObject.transform.FindChild("Ears").gameObject.SetActiveRecursively(visibleAndPVisible);
-                    dogObject.transform.FindChild("Head").gameObject.SetActiveRecursively(visibleAndPVisible);
-                    dogObject.transform.FindChild("Tail").gameObject.SetActiveRecursively(visibleAndPVisible);
+                    dogObject.transform.FindChild("Body").gameObject.SetActiveRecursively(visibleWithoutJetpack);
+                    dogObject.transform.FindChild("Ears").gameObject.SetActiveRecursively(visibleWithoutJetpack);
+                    dogObject.transform.FindChild("Head").gameObject.SetActiveRecursively(visibleWithoutJetpack);
+                    dogObject.transform.FindChild("Tail").gameObject.SetActiveRecursively(visibleWithoutJetpack);
                 }
             }
         }
@@ -1152,7 +1152,7 @@ public class DogController : MonoBehaviour
 
 		float delta = Time.deltaTime;
 
-		float throttlePointTwo = 0.2f;
+		float lowThrottleLimit = 0.2f;
 		DogFight.SaveData data = DogFight.Data;
 		float accBoost = data.AccelerationSensitivity;
 
@@ -1246,9 +1246,9 @@ public class DogController : MonoBehaviour
 
 		float sensitivityBoost = accBoost;
 
-		if (this.LowThrottleFade && throttle < throttlePointTwo)
+		if (this.LowThrottleFade && throttle < lowThrottleLimit)
 		{
-			sensitivityBoost = throttle / throttlePointTwo * sensitivityBoost;
+			sensitivityBoost = throttle / lowThrottleLimit * sensitivityBoost;
 		}
 
 		if (!IsPlayer)
