@@ -1051,8 +1051,7 @@ public class DogController : MonoBehaviour
 					}
 				}
 
-				Camera c = Level.CurrentLevel.levelCamera;
-				c.gameObject.SetActive(true);
+				Level.CurrentLevel.levelCamera.gameObject.SetActive(true);
 
 				this.dogCamera.dogCamera.GetComponent<GUILayer>().enabled = false;
 			}
