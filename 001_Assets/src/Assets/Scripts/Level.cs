@@ -21,8 +21,6 @@ public class Level : MonoBehaviour
 	private Vector3 startPosition = new Vector3(00.0f, 01.7f, -10f);
 	private Quaternion startRotation = new Quaternion(270, 0.0f, 0.0f, 0f);
 
-	private GameObject debugCameraObj;
-	private Camera debugCamera;
 	public int SongIndex = 0;
 	public bool SongUsePlaylist = false;
 	public bool SongPlaylistRandom = true;
@@ -291,8 +289,6 @@ public class Level : MonoBehaviour
 		}
 		
 		float maxDist = 100000.0f;
-		
-		DogController pCont = null;
 		
 		this.ClosestEnemy = null;
 		foreach(DogController enController in this.Enemies)
