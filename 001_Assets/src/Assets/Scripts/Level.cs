@@ -207,14 +207,14 @@ public class Level : MonoBehaviour
 		public GameObject obj;
 		public float dist;
 		public bool isDogCont;
-		public bool isDestrucible;
+		public bool isDestructible;
 		
 		public NearObjectStruct(GameObject gObj, float d, bool IsDogController)
 		{
 			this.obj = gObj;
 			this.dist = d;
 			this.isDogCont = IsDogController;
-			this.isDestrucible = !IsDogController;
+			this.isDestructible = !IsDogController;
 		}
 	}
 	
@@ -1049,7 +1049,7 @@ public class Level : MonoBehaviour
 		}
 	}
 	
-	public static Component FindPartentComponent(Transform child, Type componentType)
+	public static Component FindParentComponent(Transform child, Type componentType)
 	{
 		Component gameObj = child.gameObject.GetComponent(componentType);
 		if(gameObj != null)
@@ -1058,13 +1058,13 @@ public class Level : MonoBehaviour
 		}
 		else if(child.parent != null)
 		{
-			return FindPartentComponent(child.parent, componentType);
+			return FindParentComponent(child.parent, componentType);
 		}
 		
 		return null;
 	}
 	
-	public static GameObject FindPartentWithComponent(Transform child, Type componentType)
+	public static GameObject FindParentWithComponent(Transform child, Type componentType)
 	{
 		Component gameObj = child.gameObject.GetComponent(componentType);
 		if(gameObj != null)
@@ -1073,7 +1073,7 @@ public class Level : MonoBehaviour
 		}
 		else if(child.parent != null)
 		{
-			return FindPartentWithComponent(child.parent, componentType);
+			return FindParentWithComponent(child.parent, componentType);
 		}
 		
 		return null;

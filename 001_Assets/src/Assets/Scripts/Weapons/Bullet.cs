@@ -382,7 +382,7 @@ public class Bullet : MonoBehaviour
         }
         else if (collider.CompareTag("LevelTarget"))
         {
-            LevelTarget target = (LevelTarget)Level.FindPartentComponent(collider.transform, typeof(LevelTarget));
+            LevelTarget target = (LevelTarget)Level.FindParentComponent(collider.transform, typeof(LevelTarget));
             if (incrementDamage)
             {
                 target.health -= curDamage;
