@@ -1051,10 +1051,10 @@ public class Level : MonoBehaviour
 	
 	public static Component FindParentComponent(Transform child, Type componentType)
 	{
-		Component gameObj = child.gameObject.GetComponent(componentType);
-		if(gameObj != null)
+		Component component = child.gameObject.GetComponent(componentType);
+		if(component != null)
 		{
-			return gameObj;
+			return component;
 		}
 		else if(child.parent != null)
 		{
@@ -1066,10 +1066,10 @@ public class Level : MonoBehaviour
 	
 	public static GameObject FindParentWithComponent(Transform child, Type componentType)
 	{
-		Component gameObj = child.gameObject.GetComponent(componentType);
-		if(gameObj != null)
+		Component component = child.gameObject.GetComponent(componentType);
+		if(component != null)
 		{
-			return gameObj.gameObject;
+			return component.gameObject;
 		}
 		else if(child.parent != null)
 		{
@@ -1082,18 +1082,18 @@ public class Level : MonoBehaviour
 	public static GameObject[] FindChildrenWithComponent(Transform parent, Type componentType)
 	{
 		List<GameObject> objs = new List<GameObject>();
-		Component gameObj = parent.gameObject.GetComponent(componentType);
-		if(gameObj != null)
+		Component component = parent.gameObject.GetComponent(componentType);
+		if(component != null)
 		{
-			objs.Add(gameObj.gameObject);
+			objs.Add(component.gameObject);
 		}
 		
 		foreach(Transform child in parent)
 		{
-			GameObject[] fooObjs = FindChildrenWithComponent(child, componentType);
-			if(fooObjs.Length > 0)
+			GameObject[] childObjs = FindChildrenWithComponent(child, componentType);
+			if(childObjs.Length > 0)
 			{
-				objs.AddRange(fooObjs);
+				objs.AddRange(childObjs);
 			}
 		}
 		
