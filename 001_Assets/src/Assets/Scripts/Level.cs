@@ -37,7 +37,7 @@ public class Level : MonoBehaviour
 	public int CurrentRespawnIndex = 0;
 	
 	public bool isEnabled = true;
-	private GameObject enemyGameObjectInstance;
+	private GameObject networkEnemyPrefab;
 	
 	private DogController ClosestEnemy = null;
 
@@ -288,7 +288,7 @@ public class Level : MonoBehaviour
 			return;
 		}
 		
-		float maxDist = 100000.0f;
+		float closestDist = 100000.0f;
 		
 		this.ClosestEnemy = null;
 		foreach(DogController enController in this.Enemies)
@@ -317,9 +317,9 @@ public class Level : MonoBehaviour
 					if(enController.enabled && enController.gameObject.active)
 					{
 						float dist  = Vector3.Distance(this.player.rigidbody.position, enController.rigidbody.position);
-						if(dist < maxDist)
+						if(dist < closestDist)
 						{
-							maxDist = dist;
+							closestDist = dist;
 							this.ClosestEnemy = enController;				
 						}
 					}
@@ -385,9 +385,9 @@ public class Level : MonoBehaviour
 	
 	public void CreateNetworkPlayer(int plID, string name, int plDogBreed, int plDogJetpack, int plDogSuit, int gunIndex)
 	{
-		if(this.enemyGameObjectInstance == null)
+		if(this.networkEnemyPrefab == null)
 		{
-			this.enemyGameObjectInstance = (GameObject)Resources.Load("Prefabs/DogNetwork");
+			this.networkEnemyPrefab = (GameObject)Resources.Load("Prefabs/DogNetwork");
 		}
 		
 		DogController dogCExist = this.FindNetworkDogByID(plID);
@@ -395,7 +395,7 @@ public class Level : MonoBehaviour
 		{
 			return;
 		}
-		GameObject obj = (GameObject)Instantiate(this.enemyGameObjectInstance);
+		GameObject obj = (GameObject)Instantiate(this.networkEnemyPrefab);
 		DogController dogCont = obj.GetComponent<DogController>();
 		Player dPlayer = new Player();
 		dPlayer.ID = plID;
@@ -612,9 +612,9 @@ public class Level : MonoBehaviour
 	{
 		int breedCount = 2;
 		
-		GameObject enemyObjInstance = (GameObject)Resources.Load("Prefabs/DogEnemy", typeof(GameObject));
+		GameObject enemyPrefab = (GameObject)Resources.Load("Prefabs/DogEnemy", typeof(GameObject));
 			
-		GameObject dogInit = (GameObject)Instantiate(enemyObjInstance, new Vector3(100.0f, 0.0f, 100.0f), new Quaternion());
+		GameObject dogInit = (GameObject)Instantiate(enemyPrefab, new Vector3(100.0f, 0.0f, 100.0f), new Quaternion());
 		
 		DogController dogIController = dogInit.GetComponent<DogController>();
 		
