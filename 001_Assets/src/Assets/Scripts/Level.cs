@@ -716,8 +716,8 @@ public class Level : MonoBehaviour
 				refRenHeight = (int)(Screen.height * 0.5f);
 				break;
 			default:
-				refRenWidth = (int)(Screen.width);
-				refRenHeight = (int)(Screen.height);
+				refRenWidth = Screen.width;
+				refRenHeight = Screen.height;
 				break;
 			}
 			this.refractionRenderTexture = new RenderTexture(refRenWidth / 2, refRenHeight / 2, 0,RenderTextureFormat.Default);
@@ -787,7 +787,7 @@ public class Level : MonoBehaviour
 		
 		
 		// Set sleep timeout
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		Level.CurrentLevel = this;
 		
