@@ -587,8 +587,7 @@ public class Level : MonoBehaviour
 		float pitch = lowPassed.y * 180.0f;
 		float yaw = lowPassed.z * 180.0f;
 
-		Quaternion rot = Quaternion.Euler(pitch, yaw, roll);
-		return rot;
+		return Quaternion.Euler(pitch, yaw, roll);
 	}
 	
 	
@@ -922,8 +921,7 @@ public class Level : MonoBehaviour
 			{
 				bytes.AddRange(m.GetMoveableStateData());
 			}
-			byte[] data = bytes.ToArray();
-			DogFight.netClient.SendMoveablesState(data);
+			DogFight.netClient.SendMoveablesState(bytes.ToArray());
 		}
 		
 		if(this.levelCameraObject != null && this.hasRefractionCamera)
