@@ -47,10 +47,10 @@ public class DogNetworkReceive : MonoBehaviour {
 
             if (curUpdTime > 0) {
 
-                Vector3 newPos =  curVel;
-                newPos *= Time.deltaTime;
+                Vector3 step =  curVel;
+                step *= Time.deltaTime;
                 Vector3 pos;
-                rigidbody.position = pos = rigidbody.position + newPos;
+                rigidbody.position = pos = rigidbody.position + step;
 
                 Vector3 endPos = pos;
 
