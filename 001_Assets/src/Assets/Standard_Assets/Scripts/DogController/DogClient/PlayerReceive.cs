@@ -52,9 +52,7 @@ public class DogNetworkReceive : MonoBehaviour {
                 Vector3 pos;
                 rigidbody.position = pos = rigidbody.position + step;
 
-                Vector3 endPos = pos;
-
-                rigidbody.position = Vector3.Lerp(rigidbody.position, endPos, Time.deltaTime);
+                rigidbody.position = Vector3.Lerp(rigidbody.position, pos, Time.deltaTime);
 
                 curUpdTime -= Time.deltaTime;
                 if (curUpdTime < 0) {
