@@ -82,9 +82,9 @@ public class NetClient : MonoBehaviour {
                          xedochp2.XmlResolver = null;
                          xedochp2.LoadXml(command.Args);
 
-                         XmlNode entry_q = xedochp2["ens"];
+                         XmlNode enemiesNode = xedochp2["ens"];
 
-                         foreach (XmlNode en in entry_q.ChildNodes) {
+                         foreach (XmlNode en in enemiesNode.ChildNodes) {
                               int plid = Convert.ToInt32(en.Attributes["id"].Value);
                               int health = Convert.ToInt32(en.Attributes["h"].Value);
                               int active = Convert.ToInt32(en.Attributes["a"].Value);
@@ -309,8 +309,8 @@ public class NetClient : MonoBehaviour {
                     object[] players = (object[])e.pDataObj;
 
                     gamePlayers.Clear();
-                    foreach (Player g in players) {
-                         gamePlayers.Add(g);
+                    foreach (Player player in players) {
+                         gamePlayers.Add(player);
                     }
 
                     RaiseDataLoaded("game_players");
