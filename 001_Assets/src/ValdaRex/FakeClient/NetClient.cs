@@ -393,9 +393,7 @@ public class NetClient : MonoBehaviour {
      }
 
      public static Vector3 GetVectorFromXMLNode(XmlNode vxm) {
-          Vector3 vc = new Vector3(Convert.ToSingle(vxm.Attributes["x"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["y"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["z"].Value, CultureInfo.InvariantCulture));
-
-          return vc;
+          return new Vector3(Convert.ToSingle(vxm.Attributes["x"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["y"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["z"].Value, CultureInfo.InvariantCulture));
      }
 
      public static string GetVectorXML(string tagName, Vector3 vec) {
