@@ -193,13 +193,11 @@ public class DogController : MonoBehaviour
     }
 
     Vector3 curAcc = new Vector3();
-	Vector2 touchStart = new Vector2();
 
 	public float maxSpeed = 10.0f;
 	
 	private int nJets = 3;
 	internal int curJetInd = -1;
-	private int nGuns = 4;
 
 	public float TurnThrottleAmount = 0.3f;
 
@@ -227,7 +225,7 @@ public class DogController : MonoBehaviour
 	}
 
 	private bool prevPosSet = false;
-	internal float VelocitUpdateTime;
+	internal float VelocityUpdateTime;
 	private float lastVelUpdate = 0;
 
 	public GUITexture PlayerTargetGUITexture;
@@ -320,11 +318,11 @@ public class DogController : MonoBehaviour
             lastVelUpdate = Time.time;
         }
 
-        VelocitUpdateTime = Time.time - lastVelUpdate;
+        VelocityUpdateTime = Time.time - lastVelUpdate;
 
         Velocity = this.rigidbody.position - prevPos;
-        if (VelocitUpdateTime > 0)
-            Velocity /= VelocitUpdateTime;
+        if (VelocityUpdateTime > 0)
+            Velocity /= VelocityUpdateTime;
 
         prevPos = this.rigidbody.position;
         lastVelUpdate = Time.time;
@@ -602,11 +600,11 @@ public class DogController : MonoBehaviour
             if (source != null)
             {
 				DogFight.Current.CreateExplosion(0, this.gameObject.transform.position, this.gameObject.transform.localScale, 2, 0);
-				int fGun = source.inventoryItems[source.curGunInd].gunIndex;
+				int sourceGunIndex = source.inventoryItems[source.curGunInd].gunIndex;
 
-				if (fGun > 0)
+				if (sourceGunIndex > 0)
 				{
-					source._jetpack.ChangeGun(fGun);
+					source._jetpack.ChangeGun(sourceGunIndex);
 				}
 			}
 			if (IsPlayer)
@@ -871,7 +869,7 @@ public class DogController : MonoBehaviour
 			hasJetpack = _jetpack != null;
 
 			bool visible = pVisible && jpVisible;
-			bool visibleAndPVisible = pVisible && !visible;
+			bool visibleWithoutJetpack = pVisible && !visible;
 
 			if (hasJetpack)
             {
@@ -911,10 +909,10 @@ public class DogController : MonoBehaviour
 
                 if (dogObject != null)
                 {
-                    dogObject.transform.FindChild("Body").gameObject.SetActiveRecursively(visibleAndPVisible);
-                    dogObject.transform.FindChild("Ears").gameObject.SetActiveRecursively(visibleAndPVisible);
-                    dogObject.transform.FindChild("Head").gameObject.SetActiveRecursively(visibleAndPVisible);
-                    dogObject.transform.FindChild("Tail").gameObject.SetActiveRecursively(visibleAndPVisible);
+                    dogObject.transform.FindChild("Body").gameObject.SetActiveRecursively(visibleWithoutJetpack);
+                    dogObject.transform.FindChild("Ears").gameObject.SetActiveRecursively(visibleWithoutJetpack);
+                    dogObject.transform.FindChild("Head").gameObject.SetActiveRecursively(visibleWithoutJetpack);
+                    dogObject.transform.FindChild("Tail").gameObject.SetActiveRecursively(visibleWithoutJetpack);
                 }
             }
         }
@@ -1053,8 +1051,7 @@ public class DogController : MonoBehaviour
 					}
 				}
 
-				Camera c = Level.CurrentLevel.levelCamera;
-				c.gameObject.SetActive(true);
+				Level.CurrentLevel.levelCamera.gameObject.SetActive(true);
 
 				this.dogCamera.dogCamera.GetComponent<GUILayer>().enabled = false;
 			}
@@ -1154,7 +1151,7 @@ public class DogController : MonoBehaviour
 
 		float delta = Time.deltaTime;
 
-		float throttlePointTwo = 0.2f;
+		float lowThrottleLimit = 0.2f;
 		DogFight.SaveData data = DogFight.Data;
 		float accBoost = data.AccelerationSensitivity;
 
@@ -1248,9 +1245,9 @@ public class DogController : MonoBehaviour
 
 		float sensitivityBoost = accBoost;
 
-		if (this.LowThrottleFade && throttle < throttlePointTwo)
+		if (this.LowThrottleFade && throttle < lowThrottleLimit)
 		{
-			sensitivityBoost = throttle / throttlePointTwo * sensitivityBoost;
+			sensitivityBoost = throttle / lowThrottleLimit * sensitivityBoost;
 		}
 
 		if (!IsPlayer)

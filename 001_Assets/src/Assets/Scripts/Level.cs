@@ -21,8 +21,6 @@ public class Level : MonoBehaviour
 	private Vector3 startPosition = new Vector3(00.0f, 01.7f, -10f);
 	private Quaternion startRotation = new Quaternion(270, 0.0f, 0.0f, 0f);
 
-	private GameObject debugCameraObj;
-	private Camera debugCamera;
 	public int SongIndex = 0;
 	public bool SongUsePlaylist = false;
 	public bool SongPlaylistRandom = true;
@@ -39,7 +37,7 @@ public class Level : MonoBehaviour
 	public int CurrentRespawnIndex = 0;
 	
 	public bool isEnabled = true;
-	private GameObject enemyGameObjectInstance;
+	private GameObject networkEnemyPrefab;
 	
 	private DogController ClosestEnemy = null;
 
@@ -209,14 +207,14 @@ public class Level : MonoBehaviour
 		public GameObject obj;
 		public float dist;
 		public bool isDogCont;
-		public bool isDestrucible;
+		public bool isDestructible;
 		
 		public NearObjectStruct(GameObject gObj, float d, bool IsDogController)
 		{
 			this.obj = gObj;
 			this.dist = d;
 			this.isDogCont = IsDogController;
-			this.isDestrucible = !IsDogController;
+			this.isDestructible = !IsDogController;
 		}
 	}
 	
@@ -290,9 +288,7 @@ public class Level : MonoBehaviour
 			return;
 		}
 		
-		float maxDist = 100000.0f;
-		
-		DogController pCont = null;
+		float closestDist = 100000.0f;
 		
 		this.ClosestEnemy = null;
 		foreach(DogController enController in this.Enemies)
@@ -321,9 +317,9 @@ public class Level : MonoBehaviour
 					if(enController.enabled && enController.gameObject.active)
 					{
 						float dist  = Vector3.Distance(this.player.rigidbody.position, enController.rigidbody.position);
-						if(dist < maxDist)
+						if(dist < closestDist)
 						{
-							maxDist = dist;
+							closestDist = dist;
 							this.ClosestEnemy = enController;				
 						}
 					}
@@ -389,9 +385,9 @@ public class Level : MonoBehaviour
 	
 	public void CreateNetworkPlayer(int plID, string name, int plDogBreed, int plDogJetpack, int plDogSuit, int gunIndex)
 	{
-		if(this.enemyGameObjectInstance == null)
+		if(this.networkEnemyPrefab == null)
 		{
-			this.enemyGameObjectInstance = (GameObject)Resources.Load("Prefabs/DogNetwork");
+			this.networkEnemyPrefab = (GameObject)Resources.Load("Prefabs/DogNetwork");
 		}
 		
 		DogController dogCExist = this.FindNetworkDogByID(plID);
@@ -399,7 +395,7 @@ public class Level : MonoBehaviour
 		{
 			return;
 		}
-		GameObject obj = (GameObject)Instantiate(this.enemyGameObjectInstance);
+		GameObject obj = (GameObject)Instantiate(this.networkEnemyPrefab);
 		DogController dogCont = obj.GetComponent<DogController>();
 		Player dPlayer = new Player();
 		dPlayer.ID = plID;
@@ -591,8 +587,7 @@ public class Level : MonoBehaviour
 		float pitch = lowPassed.y * 180.0f;
 		float yaw = lowPassed.z * 180.0f;
 
-		Quaternion rot = Quaternion.Euler(pitch, yaw, roll);
-		return rot;
+		return Quaternion.Euler(pitch, yaw, roll);
 	}
 	
 	
@@ -616,9 +611,9 @@ public class Level : MonoBehaviour
 	{
 		int breedCount = 2;
 		
-		GameObject enemyObjInstance = (GameObject)Resources.Load("Prefabs/DogEnemy", typeof(GameObject));
+		GameObject enemyPrefab = (GameObject)Resources.Load("Prefabs/DogEnemy", typeof(GameObject));
 			
-		GameObject dogInit = (GameObject)Instantiate(enemyObjInstance, new Vector3(100.0f, 0.0f, 100.0f), new Quaternion());
+		GameObject dogInit = (GameObject)Instantiate(enemyPrefab, new Vector3(100.0f, 0.0f, 100.0f), new Quaternion());
 		
 		DogController dogIController = dogInit.GetComponent<DogController>();
 		
@@ -720,8 +715,8 @@ public class Level : MonoBehaviour
 				refRenHeight = (int)(Screen.height * 0.5f);
 				break;
 			default:
-				refRenWidth = (int)(Screen.width);
-				refRenHeight = (int)(Screen.height);
+				refRenWidth = Screen.width;
+				refRenHeight = Screen.height;
 				break;
 			}
 			this.refractionRenderTexture = new RenderTexture(refRenWidth / 2, refRenHeight / 2, 0,RenderTextureFormat.Default);
@@ -791,7 +786,7 @@ public class Level : MonoBehaviour
 		
 		
 		// Set sleep timeout
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		Level.CurrentLevel = this;
 		
@@ -926,8 +921,7 @@ public class Level : MonoBehaviour
 			{
 				bytes.AddRange(m.GetMoveableStateData());
 			}
-			byte[] data = bytes.ToArray();
-			DogFight.netClient.SendMoveablesState(data);
+			DogFight.netClient.SendMoveablesState(bytes.ToArray());
 		}
 		
 		if(this.levelCameraObject != null && this.hasRefractionCamera)
@@ -1053,31 +1047,31 @@ public class Level : MonoBehaviour
 		}
 	}
 	
-	public static Component FindPartentComponent(Transform child, Type componentType)
+	public static Component FindParentComponent(Transform child, Type componentType)
 	{
-		Component gameObj = child.gameObject.GetComponent(componentType);
-		if(gameObj != null)
+		Component component = child.gameObject.GetComponent(componentType);
+		if(component != null)
 		{
-			return gameObj;
+			return component;
 		}
 		else if(child.parent != null)
 		{
-			return FindPartentComponent(child.parent, componentType);
+			return FindParentComponent(child.parent, componentType);
 		}
 		
 		return null;
 	}
 	
-	public static GameObject FindPartentWithComponent(Transform child, Type componentType)
+	public static GameObject FindParentWithComponent(Transform child, Type componentType)
 	{
-		Component gameObj = child.gameObject.GetComponent(componentType);
-		if(gameObj != null)
+		Component component = child.gameObject.GetComponent(componentType);
+		if(component != null)
 		{
-			return gameObj.gameObject;
+			return component.gameObject;
 		}
 		else if(child.parent != null)
 		{
-			return FindPartentWithComponent(child.parent, componentType);
+			return FindParentWithComponent(child.parent, componentType);
 		}
 		
 		return null;
@@ -1086,18 +1080,18 @@ public class Level : MonoBehaviour
 	public static GameObject[] FindChildrenWithComponent(Transform parent, Type componentType)
 	{
 		List<GameObject> objs = new List<GameObject>();
-		Component gameObj = parent.gameObject.GetComponent(componentType);
-		if(gameObj != null)
+		Component component = parent.gameObject.GetComponent(componentType);
+		if(component != null)
 		{
-			objs.Add(gameObj.gameObject);
+			objs.Add(component.gameObject);
 		}
 		
 		foreach(Transform child in parent)
 		{
-			GameObject[] fooObjs = FindChildrenWithComponent(child, componentType);
-			if(fooObjs.Length > 0)
+			GameObject[] childObjs = FindChildrenWithComponent(child, componentType);
+			if(childObjs.Length > 0)
 			{
-				objs.AddRange(fooObjs);
+				objs.AddRange(childObjs);
 			}
 		}
 		

@@ -82,9 +82,9 @@ public class NetClient : MonoBehaviour {
                          xedochp2.XmlResolver = null;
                          xedochp2.LoadXml(command.Args);
 
-                         XmlNode entry_q = xedochp2["ens"];
+                         XmlNode enemiesNode = xedochp2["ens"];
 
-                         foreach (XmlNode en in entry_q.ChildNodes) {
+                         foreach (XmlNode en in enemiesNode.ChildNodes) {
                               int plid = Convert.ToInt32(en.Attributes["id"].Value);
                               int health = Convert.ToInt32(en.Attributes["h"].Value);
                               int active = Convert.ToInt32(en.Attributes["a"].Value);
@@ -309,8 +309,8 @@ public class NetClient : MonoBehaviour {
                     object[] players = (object[])e.pDataObj;
 
                     gamePlayers.Clear();
-                    foreach (Player g in players) {
-                         gamePlayers.Add(g);
+                    foreach (Player player in players) {
+                         gamePlayers.Add(player);
                     }
 
                     RaiseDataLoaded("game_players");
@@ -393,9 +393,7 @@ public class NetClient : MonoBehaviour {
      }
 
      public static Vector3 GetVectorFromXMLNode(XmlNode vxm) {
-          Vector3 vc = new Vector3(Convert.ToSingle(vxm.Attributes["x"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["y"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["z"].Value, CultureInfo.InvariantCulture));
-
-          return vc;
+          return new Vector3(Convert.ToSingle(vxm.Attributes["x"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["y"].Value, CultureInfo.InvariantCulture), Convert.ToSingle(vxm.Attributes["z"].Value, CultureInfo.InvariantCulture));
      }
 
      public static string GetVectorXML(string tagName, Vector3 vec) {
@@ -447,7 +445,7 @@ public class NetClient : MonoBehaviour {
 
           Vector3 angVel = dogCont.curRotationAcceleration;
 
-          PlayerStateReq pst = new PlayerStateReq(Conv.Vector3ToReqVector3(dogCont.rigidbody.position), Conv.QuaternionToReqQuaternion(dogCont.rigidbody.rotation), Conv.Vector3ToReqVector3(dogCont.Velocity), Conv.Vector3ToReqVector3(angVel), dogCont.VelocitUpdateTime);
+          PlayerStateReq pst = new PlayerStateReq(Conv.Vector3ToReqVector3(dogCont.rigidbody.position), Conv.QuaternionToReqQuaternion(dogCont.rigidbody.rotation), Conv.Vector3ToReqVector3(dogCont.Velocity), Conv.Vector3ToReqVector3(angVel), dogCont.VelocityUpdateTime);
 
           client.Command("pl_st", ServerConv.ByteArrayToString(pst.GetData()));
      }

@@ -47,14 +47,12 @@ public class DogNetworkReceive : MonoBehaviour {
 
             if (curUpdTime > 0) {
 
-                Vector3 newPos =  curVel;
-                newPos *= Time.deltaTime;
+                Vector3 step =  curVel;
+                step *= Time.deltaTime;
                 Vector3 pos;
-                rigidbody.position = pos = rigidbody.position + newPos;
+                rigidbody.position = pos = rigidbody.position + step;
 
-                Vector3 endPos = pos;
-
-                rigidbody.position = Vector3.Lerp(rigidbody.position, endPos, Time.deltaTime);
+                rigidbody.position = Vector3.Lerp(rigidbody.position, pos, Time.deltaTime);
 
                 curUpdTime -= Time.deltaTime;
                 if (curUpdTime < 0) {
