@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 public class Bot : MonoBehaviour {
 
-    Material previousMaterial;
     public Material BodyMaterial;
-    Material bodyMaterial;
 
     GameObject targetObject = null;
 
