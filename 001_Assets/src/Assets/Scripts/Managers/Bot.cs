@@ -62,11 +62,11 @@ public class Bot : MonoBehaviour {
         transform.position = transform.position + ((transform.rigidbody.transform.forward) * (Time.deltaTime * velZ));
         transform.LookAt(directionV);
 
-        float dir = Vector3.Angle(wantedDirection, currentDirection);
+        float angle = Vector3.Angle(wantedDirection, currentDirection);
         float accuracy = 10.0f;
         float dist = 80.0f;
 
-		if (dir < accuracy && distanceToTarget < dist)
+		if (angle < accuracy && distanceToTarget < dist)
         {
             if (!doFire)
             {
