@@ -25,7 +25,7 @@ public class DogBot : MonoBehaviour {
 	public float MinDistanceOut = 7f;
 	
 	float obstacleUpdateInterval = 0.4f;
-	float obstacleUpdeteTime = 0;
+	float obstacleUpdateTime = 0;
 	GameObject obstacleObject = null;
 	float obstacleDistance = 10f;
 	float obstacleAvoidDistance = 6f;
@@ -118,12 +118,12 @@ public class DogBot : MonoBehaviour {
             }
         }
 
-		float dt = Time.time - obstacleUpdeteTime;
+		float dt = Time.time - obstacleUpdateTime;
 		if(dt < obstacleUpdateInterval) {
 			return;
 		}
 		
-		obstacleUpdeteTime = Time.time;
+		obstacleUpdateTime = Time.time;
 
         if (obstacleHit && obstacleDistance < MinDistanceOut)
         {
