@@ -286,10 +286,10 @@ public class DogBot : MonoBehaviour {
 					dogController.SetFireGuns(false);
 				}
 
-				Quaternion bodyWantedRot = Quaternion.LookRotation(dogController.rigidbody.transform.forward);
-				Quaternion curRot = Quaternion.LookRotation(targetDir);
+				Quaternion bodyRot = Quaternion.LookRotation(dogController.rigidbody.transform.forward);
+				Quaternion wantedRot = Quaternion.LookRotation(targetDir);
 				
-				Vector3 vecAngle = bodyWantedRot.eulerAngles - curRot.eulerAngles;
+				Vector3 vecAngle = bodyRot.eulerAngles - wantedRot.eulerAngles;
 				
 				vecAngle.x = vecAngle.x % 360;
 				vecAngle.y = vecAngle.y % 360;
