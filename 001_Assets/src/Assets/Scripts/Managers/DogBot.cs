@@ -316,8 +316,8 @@ public class DogBot : MonoBehaviour {
 					angZ = angZ - 360;
 				}
 				
-				float angXA = Mathf.Abs(angZ);
-				float angZA = Mathf.Abs(angX);
+				float angZA = Mathf.Abs(angZ);
+				float angXA = Mathf.Abs(angX);
 				
 				float peakAngle = 0;
 				float accAngle = 10;
@@ -329,17 +329,17 @@ public class DogBot : MonoBehaviour {
 				if (angZ > peakAngle)
 				{
 					this.bodyAcc.x = -accAngle1;  // right
-					if (angXA < accAngle)
+					if (angZA < accAngle)
 					{
-						this.bodyAcc.x = -accAngle1 * angXA / (accAngle - minAngle);  // right
+						this.bodyAcc.x = -accAngle1 * angZA / (accAngle - minAngle);  // right
 					}
 				}
 				else if (angZ < -peakAngle)
 				{
 					this.bodyAcc.x = accAngle1; // left
-					if (angXA < accAngle)
+					if (angZA < accAngle)
 					{
-						this.bodyAcc.x = accAngle1 * angXA / (accAngle - minAngle);
+						this.bodyAcc.x = accAngle1 * angZA / (accAngle - minAngle);
 					}
 				}
 				
@@ -347,17 +347,17 @@ public class DogBot : MonoBehaviour {
 				{
 					this.bodyAcc.y = accAngle1; // up
 					
-					if (angZA < accAngle)
+					if (angXA < accAngle)
 					{
-						this.bodyAcc.y = accAngle1 * angZA / (accAngle - minAngle);
+						this.bodyAcc.y = accAngle1 * angXA / (accAngle - minAngle);
 					}
 				}
 				else if (angX < -peakAngle)
 				{
 					this.bodyAcc.y = -accAngle1; // down
-					if (angZA < accAngle)
+					if (angXA < accAngle)
 					{
-						this.bodyAcc.y = -accAngle1 * angZA / (accAngle - minAngle);
+						this.bodyAcc.y = -accAngle1 * angXA / (accAngle - minAngle);
 					}
 				}
 				
