@@ -322,42 +322,42 @@ public class DogBot : MonoBehaviour {
 				float peakAngle = 0;
 				float accAngle = 10;
 				float minAngle = 3;
-				float accAngle1 = RotationAcceleration * 0.25f;
+				float rotAcc = RotationAcceleration * 0.25f;
 				
 				this.bodyAcc = new Vector3();
 				
 				if (angZ > peakAngle)
 				{
-					this.bodyAcc.x = -accAngle1;  // right
+					this.bodyAcc.x = -rotAcc;  // right
 					if (angZA < accAngle)
 					{
-						this.bodyAcc.x = -accAngle1 * angZA / (accAngle - minAngle);  // right
+						this.bodyAcc.x = -rotAcc * angZA / (accAngle - minAngle);  // right
 					}
 				}
 				else if (angZ < -peakAngle)
 				{
-					this.bodyAcc.x = accAngle1; // left
+					this.bodyAcc.x = rotAcc; // left
 					if (angZA < accAngle)
 					{
-						this.bodyAcc.x = accAngle1 * angZA / (accAngle - minAngle);
+						this.bodyAcc.x = rotAcc * angZA / (accAngle - minAngle);
 					}
 				}
 				
 				if (angX > peakAngle)
 				{
-					this.bodyAcc.y = accAngle1; // up
+					this.bodyAcc.y = rotAcc; // up
 					
 					if (angXA < accAngle)
 					{
-						this.bodyAcc.y = accAngle1 * angXA / (accAngle - minAngle);
+						this.bodyAcc.y = rotAcc * angXA / (accAngle - minAngle);
 					}
 				}
 				else if (angX < -peakAngle)
 				{
-					this.bodyAcc.y = -accAngle1; // down
+					this.bodyAcc.y = -rotAcc; // down
 					if (angXA < accAngle)
 					{
-						this.bodyAcc.y = -accAngle1 * angXA / (accAngle - minAngle);
+						this.bodyAcc.y = -rotAcc * angXA / (accAngle - minAngle);
 					}
 				}
 				
