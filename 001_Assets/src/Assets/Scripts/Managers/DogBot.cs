@@ -475,7 +475,6 @@ public class DogBot : MonoBehaviour {
 			
             float angle = Misc.Vector3Angle(this.dogController.transform.forward, eDir);
 			
-			bool rollPlayer = false;
 			bool slowPlayer = false;
 
             
@@ -486,7 +485,6 @@ public class DogBot : MonoBehaviour {
                 float rollAngle = 40f;
                 if (angle > (180f - rollAngle) & angle < (180f + rollAngle))
                 {
-					rollPlayer = true;
 					hasCloseEnemy = false;
                     int randDir = UnityEngine.Random.Range(0, 2);
                     if (randDir == 0)
