@@ -396,8 +396,7 @@ public class DogBot : MonoBehaviour {
         if (!followPath && this.dogController.team != null)
         {
 
-            DogController opTarget = this.dogController.team.GetClosestEnemyPlayer(this.dogController.rigidbody.position);
-            target = opTarget;
+            target = this.dogController.team.GetClosestEnemyPlayer(this.dogController.rigidbody.position);
             hasTarget = (target != null);
         }
         else if (!followPath)
