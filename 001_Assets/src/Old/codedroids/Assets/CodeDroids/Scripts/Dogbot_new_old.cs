@@ -22,7 +22,7 @@ public class DogBot_New : MonoBehaviour
     public float MinDistanceOut = 10.0f;
 
     //obstacle
-    private float obstacleUpdeteTime;
+    private float obstacleUpdateTime;
     private float obstacleUpdateInterval = 0.2f;
     private float obstacleDistance = 10;
     private float obstacleAvoidDistance = 3;
@@ -47,12 +47,12 @@ public class DogBot_New : MonoBehaviour
             }
         }
 
-        float passedTime = Time.time - obstacleUpdeteTime;
+        float passedTime = Time.time - obstacleUpdateTime;
         if (passedTime < obstacleUpdateInterval)
         {
             return;
         }
-        obstacleUpdeteTime = Time.time;     
+        obstacleUpdateTime = Time.time;     
         RaycastHit hit = new RaycastHit();
         if (Physics.Raycast(new Ray(rbCenterFront, this.rigidbody.transform.forward), out hit, obstacleDistance)) // front free ray
         {
