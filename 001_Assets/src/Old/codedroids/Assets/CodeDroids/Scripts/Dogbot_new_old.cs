@@ -57,7 +57,6 @@ public class DogBot_New : MonoBehaviour
         if (Physics.Raycast(new Ray(rbCenterFront, this.rigidbody.transform.forward), out hit, obstacleDistance)) // front free ray
         {
             float dist = Vector3.Distance(rbCenter, hit.point);
-            bool isDogObstacle = hit.collider.CompareTag("Dog");
             if (!obstacleWantedHit && dist < obstacleAvoidDistance)
             {
                 obstacleWantedHit = true;
