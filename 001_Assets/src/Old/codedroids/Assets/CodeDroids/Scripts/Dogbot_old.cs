@@ -109,9 +109,6 @@ public class DogBot_Old : MonoBehaviour
 
         distanceToTarget = Vector3.Distance(targetPos, transform.position);
         float vel = 1.0f - minThrottle;
-        float maxDist = 2.0f;
-        float mmaxDist = 4.0f;
-        float mminDist = mmaxDist - 2.0f;
         if (distanceToTarget < maxDistance && distanceToTarget >= minDistance)
         {
             dogController.Throttle = (distanceToTarget - minDistance) / (maxDistance - minDistance) * vel + minThrottle;
