@@ -21,7 +21,6 @@ public class DogBot_Old : MonoBehaviour
     private Vector3 avoidDirection = new Vector3();
     public float avoidDistance = 8.0f;
     public float avoidPlayerDistance = 6.0f;
-    private Vector3 avoidRotation = new Vector3();
 
     public float AvoidTargetDistance = 3;
 
