@@ -198,8 +198,7 @@ public sealed class Misc
 	
 	public static float ClampValue(float curVal, float wantedVal, float min, float max, float rangeMin, float rangeMax)
 	{
-		float src = curVal;
-		return src;
+		return curVal;
 	}
 	
 	public static float LimitValue(float val, float min, float max)
