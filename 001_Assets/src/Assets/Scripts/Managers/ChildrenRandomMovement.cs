@@ -34,11 +34,11 @@ public class ChildrenRandomMovement : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-        foreach (Transform transform in this.transform)
+        foreach (Transform child in this.transform)
         {
-            if (transform.gameObject.rigidbody != null)
+            if (child.gameObject.rigidbody != null)
             {
-                AddMotion(transform.gameObject);
+                AddMotion(child.gameObject);
             }
         }
 	}
