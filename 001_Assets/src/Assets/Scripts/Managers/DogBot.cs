@@ -25,7 +25,7 @@ public class DogBot : MonoBehaviour {
 	public float MinDistanceOut = 7f;
 	
 	float obstacleUpdateInterval = 0.4f;
-	float obstacleUpdeteTime = 0;
+	float obstacleUpdateTime = 0;
 	GameObject obstacleObject = null;
 	float obstacleDistance = 10f;
 	float obstacleAvoidDistance = 6f;
@@ -118,12 +118,12 @@ public class DogBot : MonoBehaviour {
             }
         }
 
-		float dt = Time.time - obstacleUpdeteTime;
+		float dt = Time.time - obstacleUpdateTime;
 		if(dt < obstacleUpdateInterval) {
 			return;
 		}
 		
-		obstacleUpdeteTime = Time.time;
+		obstacleUpdateTime = Time.time;
 
         if (obstacleHit && obstacleDistance < MinDistanceOut)
         {
@@ -286,10 +286,10 @@ public class DogBot : MonoBehaviour {
 					dogController.SetFireGuns(false);
 				}
 
-				Quaternion bodyWantedRot = Quaternion.LookRotation(dogController.rigidbody.transform.forward);
-				Quaternion curRot = Quaternion.LookRotation(targetDir);
+				Quaternion bodyRot = Quaternion.LookRotation(dogController.rigidbody.transform.forward);
+				Quaternion wantedRot = Quaternion.LookRotation(targetDir);
 				
-				Vector3 vecAngle = bodyWantedRot.eulerAngles - curRot.eulerAngles;
+				Vector3 vecAngle = bodyRot.eulerAngles - wantedRot.eulerAngles;
 				
 				vecAngle.x = vecAngle.x % 360;
 				vecAngle.y = vecAngle.y % 360;
@@ -316,48 +316,48 @@ public class DogBot : MonoBehaviour {
 					angZ = angZ - 360;
 				}
 				
-				float angXA = Mathf.Abs(angZ);
-				float angZA = Mathf.Abs(angX);
+				float angZA = Mathf.Abs(angZ);
+				float angXA = Mathf.Abs(angX);
 				
 				float peakAngle = 0;
 				float accAngle = 10;
 				float minAngle = 3;
-				float accAngle1 = RotationAcceleration * 0.25f;
+				float rotAcc = RotationAcceleration * 0.25f;
 				
 				this.bodyAcc = new Vector3();
 				
 				if (angZ > peakAngle)
 				{
-					this.bodyAcc.x = -accAngle1;  // right
-					if (angXA < accAngle)
+					this.bodyAcc.x = -rotAcc;  // right
+					if (angZA < accAngle)
 					{
-						this.bodyAcc.x = -accAngle1 * angXA / (accAngle - minAngle);  // right
+						this.bodyAcc.x = -rotAcc * angZA / (accAngle - minAngle);  // right
 					}
 				}
 				else if (angZ < -peakAngle)
 				{
-					this.bodyAcc.x = accAngle1; // left
-					if (angXA < accAngle)
+					this.bodyAcc.x = rotAcc; // left
+					if (angZA < accAngle)
 					{
-						this.bodyAcc.x = accAngle1 * angXA / (accAngle - minAngle);
+						this.bodyAcc.x = rotAcc * angZA / (accAngle - minAngle);
 					}
 				}
 				
 				if (angX > peakAngle)
 				{
-					this.bodyAcc.y = accAngle1; // up
+					this.bodyAcc.y = rotAcc; // up
 					
-					if (angZA < accAngle)
+					if (angXA < accAngle)
 					{
-						this.bodyAcc.y = accAngle1 * angZA / (accAngle - minAngle);
+						this.bodyAcc.y = rotAcc * angXA / (accAngle - minAngle);
 					}
 				}
 				else if (angX < -peakAngle)
 				{
-					this.bodyAcc.y = -accAngle1; // down
-					if (angZA < accAngle)
+					this.bodyAcc.y = -rotAcc; // down
+					if (angXA < accAngle)
 					{
-						this.bodyAcc.y = -accAngle1 * angZA / (accAngle - minAngle);
+						this.bodyAcc.y = -rotAcc * angXA / (accAngle - minAngle);
 					}
 				}
 				
@@ -396,8 +396,7 @@ public class DogBot : MonoBehaviour {
         if (!followPath && this.dogController.team != null)
         {
 
-            DogController opTarget = this.dogController.team.GetClosestEnemyPlayer(this.dogController.rigidbody.position);
-            target = opTarget;
+            target = this.dogController.team.GetClosestEnemyPlayer(this.dogController.rigidbody.position);
             hasTarget = (target != null);
         }
         else if (!followPath)
@@ -475,7 +474,6 @@ public class DogBot : MonoBehaviour {
 			
             float angle = Misc.Vector3Angle(this.dogController.transform.forward, eDir);
 			
-			bool rollPlayer = false;
 			bool slowPlayer = false;
 
             
@@ -486,7 +484,6 @@ public class DogBot : MonoBehaviour {
                 float rollAngle = 40f;
                 if (angle > (180f - rollAngle) & angle < (180f + rollAngle))
                 {
-					rollPlayer = true;
 					hasCloseEnemy = false;
                     int randDir = UnityEngine.Random.Range(0, 2);
                     if (randDir == 0)

@@ -21,7 +21,6 @@ public class DogBot_Old : MonoBehaviour
     private Vector3 avoidDirection = new Vector3();
     public float avoidDistance = 8.0f;
     public float avoidPlayerDistance = 6.0f;
-    private Vector3 avoidRotation = new Vector3();
 
     public float AvoidTargetDistance = 3;
 
@@ -109,9 +108,6 @@ public class DogBot_Old : MonoBehaviour
 
         distanceToTarget = Vector3.Distance(targetPos, transform.position);
         float vel = 1.0f - minThrottle;
-        float maxDist = 2.0f;
-        float mmaxDist = 4.0f;
-        float mminDist = mmaxDist - 2.0f;
         if (distanceToTarget < maxDistance && distanceToTarget >= minDistance)
         {
             dogController.Throttle = (distanceToTarget - minDistance) / (maxDistance - minDistance) * vel + minThrottle;
