@@ -31,7 +31,6 @@ public class Gun : MonoBehaviour {
 	private bool fire;
 	private bool useRandomFireInterval;
 	private bool useRandomFireAngle;
-	private UnityEngine.Random rand;
 	private int fireCount;
 	protected internal Jetpack Jetpack;
 
