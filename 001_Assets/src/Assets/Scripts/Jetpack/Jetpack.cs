@@ -9,7 +9,6 @@ public class Jetpack : MonoBehaviour {
 	internal List<ParticleSystem> ParticleSystems = new List<ParticleSystem>();
 	internal List<Gun> Guns = new List<Gun>();
     public int InitGunIndex = -1;
-    private int curGunInex = -1;
     public event EventHandler GunChange;
 	internal DogController DogController;
 	internal GameObject MeshObject;
@@ -54,7 +53,6 @@ public class Jetpack : MonoBehaviour {
         string selectString;
         selectString = "Prefabs/JetpackGuns/Gun_" + gunIndex.ToString("00");
 
-        string prefabPathName = Application.dataPath + "/Resources/" + selectString + ".prefab";
 
 
         List<Vector3> pos = new List<Vector3>();
