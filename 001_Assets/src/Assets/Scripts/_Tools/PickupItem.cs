@@ -34,7 +34,6 @@ public class PickupItem : MonoBehaviour
     private float colPos;
 
     float pickupTime;
-    float pi2 = Mathf.PI * 2.0f;
     float currentRecreateInterval = 5.0f;
 
     bool isEnabled = true;
@@ -210,23 +209,23 @@ public class PickupItem : MonoBehaviour
     void Pickup(Collider other)
     {
         if (!isEnabled) return;
-        GameObject o = FindParentWithComponent(other.gameObject, typeof(DogController));
+        GameObject dogObj = FindParentWithComponent(other.gameObject, typeof(DogController));
 
-        if (o != null)
+        if (dogObj != null)
         {
-            DogController comp = o.GetComponent<DogController>();
+            DogController dogCont = dogObj.GetComponent<DogController>();
 
             if (Type == "Gun")
             {
-                comp.AddGunToInventory(GunIndex, GunAmmo);
+                dogCont.AddGunToInventory(GunIndex, GunAmmo);
             }
             else if (Type == "Shield")
             {
-                comp.AddShield((int)GunAmmo);
+                dogCont.AddShield(GunAmmo);
             }
             else if (Type == "Health")
             {
-                comp.AddHealth((int)GunAmmo);
+                dogCont.AddHealth(GunAmmo);
             }
         }
         else
