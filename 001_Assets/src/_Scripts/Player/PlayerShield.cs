@@ -14,20 +14,14 @@ public class PlayerShield : MonoBehaviour
     float useOpacity = 0.0f;
     float burstStartTime = 0.0f;
     float burstLength = 0.0f;
-    float burstValue = 0.0f;
     bool doBurstValue;
 
     public AudioPlayer shieldAudio = null;
     public AudioPlayer shieldAudioLoop = null;
-    float audioStartTime = 0.0f;
-    bool audioStarted = false;
-    bool introFinished = false;
-    bool fadingOut = false;
 
     bool audioEnabled = true;
 
     public Color shieldColor = Color.white;
-    float loopFadeTime = 3.0f;
 
     public float maxAlpha = 1.0f;
 
@@ -45,7 +39,6 @@ public class PlayerShield : MonoBehaviour
         {
             burstStartTime = Time.time;
             burstLength = len;
-            burstValue = val;
             doBurstValue = true;
             wantedOpacity = val;
             if (!isVisible)
