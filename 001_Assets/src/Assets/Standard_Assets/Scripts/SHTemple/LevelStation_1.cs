@@ -106,9 +106,6 @@ public class LevelTargetParticleSystem : MonoBehaviour
     private int segmentX;
     private int segmentY;
 
-    private int prevGridSegmentX;
-    private int prevGridSegmentY;
-
     private float gws = 1;
     private float ghs = 1;
     private int segmentsCount = 1;
