@@ -6,7 +6,6 @@ using UnityEngine;
 public class LaserBeam : MonoBehaviour
 {
     internal Bullet bullet;
-    internal Boolean trigger = false;
 
     public GameObject BeamMaterialObject;
 
@@ -33,7 +32,6 @@ public class LaserBeam : MonoBehaviour
     public void OnTriggerExit(Collider collider)
     {
         // remove collider from worklist when trigger leaves it ...
-        int index = colliders.IndexOf(collider);
         colliders.Remove(collider);
     }
 
@@ -70,7 +68,6 @@ public class LaserBeam : MonoBehaviour
                 {
                     if (en == null)
                     {
-                        var index = colliders.IndexOf(en);
                         rem.Add(en);
                     }
                 }
