@@ -31,8 +31,6 @@ public class Bullet : MonoBehaviour
 
     private Boolean pVisible = true;
 
-    private Boolean isInit = false;
-
     public Boolean RotateTail = true;
     public Boolean ScaleMeshOnLifeEnd = true;
     public float RotateTailSpeed = 200f;
@@ -110,7 +108,6 @@ public class Bullet : MonoBehaviour
                 particleSystem.Play();
             }
         }
-        isInit = true;
     }
 
     private void Start()
@@ -264,7 +261,6 @@ public class Bullet : MonoBehaviour
         point = transform.InverseTransformPoint(point);
         float minDistanceSqr = Mathf.Infinity;
         Vector3 nearestVertex = Vector3.zero;
-        Vector3 nearestNormal = Vector3.zero;
         Debug.Log(mesh.vertices.Length + ", " + mesh.normals.Length);
 
         foreach (Vector3 vertex in mesh.vertices)
@@ -412,7 +408,6 @@ public class Bullet : MonoBehaviour
             if (!collider.name.Contains("Projectile"))
             {
                 //projectile structure mesh collider
-                float dist = 1.0f;
                 if (collider is MeshCollider)
                 {
                     MeshCollider projMesh = (MeshCollider)collider;
@@ -429,7 +424,6 @@ public class Bullet : MonoBehaviour
             else if (collider.CompareTag("Dog"))
             {
                 //projectile structure mesh collider
-                float dist = 1.0f;
                 if (collider is MeshCollider)
                 {
                     MeshCollider projMesh = (MeshCollider)collider;
@@ -451,7 +445,7 @@ public class Bullet : MonoBehaviour
             List<Level.NearObjectStruct> near = Level.CurrentLevel.GetNearObjects(collider.transform.position, BlastRadius);
             foreach (Level.NearObjectStruct n in near)
             {
-                int dmg = Mathf.RoundToInt((float)Damage * (1 - n.dist / BlastRadius));
+                int dmg = Mathf.RoundToInt(Damage * (1 - n.dist / BlastRadius));
                 if (n.isDogCont)
                 {
                     DogController cont = n.obj.GetComponent<DogController>();
