@@ -279,17 +279,17 @@ public class Bullet : MonoBehaviour
     public void OnTriggerEnter(Collider collider, float curDamage, Boolean incrementDamage)
     {
         IHaveExplosion explObject = null;
-        Boolean isDestoyedBeforTime = false;
+        Boolean isDestroyedBeforeTime = false;
 
         if (this.gameObject.CompareTag("ProjectileWithShrapnel"))
         {
-            var hasShrapnel = this.gameObject.GetComponent<ProjectileWithShrapnels>();
-            if (hasShrapnel != null)
+            var projWithShrapnels = this.gameObject.GetComponent<ProjectileWithShrapnels>();
+            if (projWithShrapnels != null)
             {
-                if (hasShrapnel.bullet != null)
+                if (projWithShrapnels.bullet != null)
                 {
                     //unsere eigenen Shrapnel ignorieren
-                    if (hasShrapnel.bullet.Gun.Jetpack.DogController == this.Gun.Jetpack.DogController)
+                    if (projWithShrapnels.bullet.Gun.Jetpack.DogController == this.Gun.Jetpack.DogController)
                         return;
                 }
                 else
@@ -332,7 +332,7 @@ public class Bullet : MonoBehaviour
 
                 if (dogCont.Health <= 0)
                 {
-                    isDestoyedBeforTime = true;
+                    isDestroyedBeforeTime = true;
                 }
             }
         }
@@ -373,7 +373,7 @@ public class Bullet : MonoBehaviour
 
                 DogFight.Current.CreateExplosion(0, collider.transform.position, new Vector3(3f, 3f, 3f), des.DestroyBlastRadius, des.DestroyBlastDamage);
 
-                isDestoyedBeforTime = true;
+                isDestroyedBeforeTime = true;
             }
         }
         else if (collider.CompareTag("LevelTarget"))
@@ -396,13 +396,13 @@ public class Bullet : MonoBehaviour
 
                 DogFight.Current.CreateExplosion(0, collider.transform.position, new Vector3(3f, 3f, 3f), target.DestroyBlastRadius, target.DestroyBlastDamage);
 
-                isDestoyedBeforTime = true;
+                isDestroyedBeforeTime = true;
             }
         }
 
         DestroyNearBullets();
 
-        if (!isDestoyedBeforTime &&
+        if (!isDestroyedBeforeTime &&
             this.selfExplosion)
         {
             if (!collider.name.Contains("Projectile"))
@@ -412,9 +412,9 @@ public class Bullet : MonoBehaviour
                 {
                     MeshCollider projMesh = (MeshCollider)collider;
 
-                    Ray dir = new Ray(transform.position - transform.forward * 2f, transform.forward);
+                    Ray ray = new Ray(transform.position - transform.forward * 2f, transform.forward);
                     RaycastHit hit;
-                    if (projMesh.Raycast(dir, out hit, 5.0f))
+                    if (projMesh.Raycast(ray, out hit, 5.0f))
                     {
                         Vector3 normVec = this.GetMeshColliderNormal(hit);
                         DogFight.Current.CreateExplosion(0, hit.point, normVec, new Vector3(3f, 3f, 3f), this.BlastRadius, 0.0f, true);
@@ -428,9 +428,9 @@ public class Bullet : MonoBehaviour
                 {
                     MeshCollider projMesh = (MeshCollider)collider;
 
-                    Ray dir = new Ray(transform.position - transform.forward * 2f, transform.forward);
+                    Ray ray = new Ray(transform.position - transform.forward * 2f, transform.forward);
                     RaycastHit hit;
-                    if (projMesh.Raycast(dir, out hit, 5.0f))
+                    if (projMesh.Raycast(ray, out hit, 5.0f))
                     {
                         Vector3 normVec = this.GetMeshColliderNormal(hit);
                         DogFight.Current.CreateExplosion(0, hit.point, normVec, new Vector3(3f, 3f, 3f), this.BlastRadius, 0.0f, true);
