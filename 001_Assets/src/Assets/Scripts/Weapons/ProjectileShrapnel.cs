@@ -272,7 +272,7 @@ public class ProjectileShrapnel : MonoBehaviour
             List<Level.NearObjectStruct> near = Level.CurrentLevel.GetNearObjects(collider.transform.position, BlastRadius);
             foreach (Level.NearObjectStruct n in near)
             {
-                int dmg = Mathf.RoundToInt((float)Damage * (1 - n.dist / BlastRadius));
+                int dmg = Mathf.RoundToInt(Damage * (1 - n.dist / BlastRadius));
                 if (n.isDogCont)
                 {
                     DogController cont = n.obj.GetComponent<DogController>();
