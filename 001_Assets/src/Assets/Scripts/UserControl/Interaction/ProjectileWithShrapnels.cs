@@ -174,7 +174,6 @@ public class ProjectileWithShrapnels : MonoBehaviour
 				t = 1.0f - (delta / trailOutDuration);
 			}
 			
-			Vector3 a = trailOutScaleStart * t;
 			bullet.TrailObject.transform.localScale = trailOutScaleStart * t;
 		}
 	}
