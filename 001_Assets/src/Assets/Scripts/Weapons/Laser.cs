@@ -24,7 +24,6 @@ public class Laser : MonoBehaviour {
         lBeam = laserBeamObject.GetComponent<LaserBeam>();
     }
 
-    Vector3 emFwd = new Vector3();
     Vector3 emPos = new Vector3();
     Quaternion emRot = new Quaternion();
 
@@ -44,9 +43,7 @@ public class Laser : MonoBehaviour {
         {
             bullet.updateGunLifetime = false;
 
-            bool bulletLifetimeElapsed = bullet.lifetimeElapsed;
-
-            if (bulletLifetimeElapsed)
+            if (bullet.lifetimeElapsed)
             {
                 laserBeamObject.SetActiveRecursively(false);
                 if (bullet.Gun != null)
@@ -62,14 +59,13 @@ public class Laser : MonoBehaviour {
                 return;
 
             // bullet should fly ...
-            float lifetime = Time.time - bullet.createTime;
-            float travelFac = lifetime / bullet.lifetime;
+            float lifeCurrent = Time.time - bullet.createTime;
+            float travelFac = lifeCurrent / bullet.lifetime;
             float dist = travelFac * bullet.Gun.FireVelocity;
 
             bullet.transform.position = bullet.Gun.emitterObject.transform.position + 
                 bullet.Gun.emitterObject.transform.forward * dist;
 
-            emFwd = bullet.Gun.emitterObject.transform.forward;
             emRot = bullet.Gun.emitterObject.transform.rotation;
             emPos = bullet.Gun.emitterObject.transform.position;
 
