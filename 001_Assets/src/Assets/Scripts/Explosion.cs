@@ -78,8 +78,7 @@ public class Explosion : MonoBehaviour {
 					}
 					Level.CurrentLevel.destructibleObjects.Remove(dobj);
 					GameObject.Destroy(dobj.gameObject);
-					IHaveExplosion ihe = dobj;
-					if (!ihe.HasExplosion) {
+					if (!dobj.HasExplosion) {
 						// no boom from destroy component
 						DogFight.Current.CreateExplosion(0, dobj.transform.position, dobj.transform.localScale, dobj.DestroyBlastRadius, (int)dobj.DestroyBlastDamage);
 					}
