@@ -68,7 +68,7 @@ public class Moveable : MonoBehaviour
     public bool receiveVelocity = true;
     public bool receiveAngularVelocity = true;
 
-    private bool rv = false;
+    private bool receiveAnyVelocity = false;
 
     private float prevSetDataTime = -1.0f;
 
@@ -87,11 +87,11 @@ public class Moveable : MonoBehaviour
             prevSetDataTime = Time.time;
         }
 
-        rv = receiveVelocity || receiveAngularVelocity;
+        receiveAnyVelocity = receiveVelocity || receiveAngularVelocity;
 
         if (receivePosition)
         {
-            if (rv)
+            if (receiveAnyVelocity)
             {
                 rigidbody.position = data.pos;
             }
@@ -103,7 +103,7 @@ public class Moveable : MonoBehaviour
 
         if (receiveRotation)
         {
-            if (rv)
+            if (receiveAnyVelocity)
             {
                 rigidbody.rotation = data.rot;
             }
@@ -164,7 +164,7 @@ public class Moveable : MonoBehaviour
             rigidbody.sleepVelocity = 0.01f;
         }
 
-        rv = receiveVelocity || receiveAngularVelocity;
+        receiveAnyVelocity = receiveVelocity || receiveAngularVelocity;
     }
 
 
@@ -210,7 +210,7 @@ public class Moveable : MonoBehaviour
 
         if (!isMaster)
         {
-            if (!rv || stateChanged)
+            if (!receiveAnyVelocity || stateChanged)
             {
                 UpdateRigidBody();
             }
