@@ -79,16 +79,16 @@ public class Path : MonoBehaviour {
 
         float segTime = 0.0f;
 
-        float wavyDist = 0.0f;
+        float distSum = 0.0f;
 
         for (int i = 0; i < anim.Keys.Count; i++)
         {
             var key = anim.Keys[i];
 
-            segTime = wavyDist / totalDistance;
+            segTime = distSum / totalDistance;
             key.pTime = segTime;
 
-            wavyDist = wavyDist + key.Distance;
+            distSum = distSum + key.Distance;
 
         }
 
@@ -184,20 +184,20 @@ public class Path : MonoBehaviour {
 
         anim.Keys.Clear();
         // Do Keys
-        float wavyTime = 0.0f;
-        float wavyDist = 0.0f;
+        float keyTime = 0.0f;
+        float distSum = 0.0f;
         foreach (PathSegment ps in pathSegs)
         {
             float pd = ps.distance;
 
-            wavyTime = wavyDist / totalDistance;
-            anim.Keys.Add( new Vector3Key( ps.from, wavyTime ) );
-            wavyDist += pd;
+            keyTime = distSum / totalDistance;
+            anim.Keys.Add( new Vector3Key( ps.from, keyTime ) );
+            distSum += pd;
         }
 
-        wavyTime = wavyDist / totalDistance;
+        keyTime = distSum / totalDistance;
 
-        anim.Keys.Add(new Vector3Key((pathSegs[pathSegs.Count - 1].to), wavyTime));
+        anim.Keys.Add(new Vector3Key((pathSegs[pathSegs.Count - 1].to), keyTime));
     }
 
     void OnGUI()
