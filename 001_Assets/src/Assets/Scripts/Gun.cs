@@ -135,7 +135,7 @@ public class Gun : MonoBehaviour {
 		}
 	}
 
-	public void CreateNetwrokProjectile(Vector3 pos, Vector3 dir, float vel) {
+	public void CreateNetworkProjectile(Vector3 pos, Vector3 dir, float vel) {
 		GameObject go = (GameObject)Instantiate(projectileObject);
 		Bullet bull = (Bullet)go.GetComponent("Bullet");
 		bull.inLevel = true;

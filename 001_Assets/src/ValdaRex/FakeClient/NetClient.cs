@@ -166,7 +166,7 @@ public class NetClient : MonoBehaviour {
                          DogController dogController = Level.CurrentLevel.FindNetworkDogByID(PlId);
 
                          if (dogController != null) {
-                              dogController._jetpack.CreateNetwrokProjectile(stPos, dir, prVel, gunInd);
+                              dogController._jetpack.CreateNetworkProjectile(stPos, dir, prVel, gunInd);
                          }
                          #endregion
                          break;

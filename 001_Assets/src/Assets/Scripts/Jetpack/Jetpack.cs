@@ -39,9 +39,9 @@ public class Jetpack : MonoBehaviour {
 
     internal GameObject gunsParent;
 
-    public void CreateNetwrokProjectile(Vector3 pos, Vector3 dir, float vel, int gunIndex) {
+    public void CreateNetworkProjectile(Vector3 pos, Vector3 dir, float vel, int gunIndex) {
 
-            Guns[gunIndex].CreateNetwrokProjectile(pos, dir, vel);
+            Guns[gunIndex].CreateNetworkProjectile(pos, dir, vel);
     }
 
     public void ChangeGun(int gunIndex) {
