@@ -31,8 +31,6 @@ public class Bullet : MonoBehaviour
 
     private Boolean pVisible = true;
 
-    private Boolean isInit = false;
-
     public Boolean RotateTail = true;
     public Boolean ScaleMeshOnLifeEnd = true;
     public float RotateTailSpeed = 200f;
@@ -110,7 +108,6 @@ public class Bullet : MonoBehaviour
                 particleSystem.Play();
             }
         }
-        isInit = true;
     }
 
     private void Start()
@@ -264,7 +261,6 @@ public class Bullet : MonoBehaviour
         point = transform.InverseTransformPoint(point);
         float minDistanceSqr = Mathf.Infinity;
         Vector3 nearestVertex = Vector3.zero;
-        Vector3 nearestNormal = Vector3.zero;
         Debug.Log(mesh.vertices.Length + ", " + mesh.normals.Length);
 
         foreach (Vector3 vertex in mesh.vertices)
@@ -283,17 +279,17 @@ public class Bullet : MonoBehaviour
     public void OnTriggerEnter(Collider collider, float curDamage, Boolean incrementDamage)
     {
         IHaveExplosion explObject = null;
-        Boolean isDestoyedBeforTime = false;
+        Boolean isDestroyedBeforeTime = false;
 
         if (this.gameObject.CompareTag("ProjectileWithShrapnel"))
         {
-            var hasShrapnel = this.gameObject.GetComponent<ProjectileWithShrapnels>();
-            if (hasShrapnel != null)
+            var projWithShrapnels = this.gameObject.GetComponent<ProjectileWithShrapnels>();
+            if (projWithShrapnels != null)
             {
-                if (hasShrapnel.bullet != null)
+                if (projWithShrapnels.bullet != null)
                 {
                     //unsere eigenen Shrapnel ignorieren
-                    if (hasShrapnel.bullet.Gun.Jetpack.DogController == this.Gun.Jetpack.DogController)
+                    if (projWithShrapnels.bullet.Gun.Jetpack.DogController == this.Gun.Jetpack.DogController)
                         return;
                 }
                 else
@@ -336,7 +332,7 @@ public class Bullet : MonoBehaviour
 
                 if (dogCont.Health <= 0)
                 {
-                    isDestoyedBeforTime = true;
+                    isDestroyedBeforeTime = true;
                 }
             }
         }
@@ -377,7 +373,7 @@ public class Bullet : MonoBehaviour
 
                 DogFight.Current.CreateExplosion(0, collider.transform.position, new Vector3(3f, 3f, 3f), des.DestroyBlastRadius, des.DestroyBlastDamage);
 
-                isDestoyedBeforTime = true;
+                isDestroyedBeforeTime = true;
             }
         }
         else if (collider.CompareTag("LevelTarget"))
@@ -400,26 +396,25 @@ public class Bullet : MonoBehaviour
 
                 DogFight.Current.CreateExplosion(0, collider.transform.position, new Vector3(3f, 3f, 3f), target.DestroyBlastRadius, target.DestroyBlastDamage);
 
-                isDestoyedBeforTime = true;
+                isDestroyedBeforeTime = true;
             }
         }
 
         DestroyNearBullets();
 
-        if (!isDestoyedBeforTime &&
+        if (!isDestroyedBeforeTime &&
             this.selfExplosion)
         {
             if (!collider.name.Contains("Projectile"))
             {
                 //projectile structure mesh collider
-                float dist = 1.0f;
                 if (collider is MeshCollider)
                 {
                     MeshCollider projMesh = (MeshCollider)collider;
 
-                    Ray dir = new Ray(transform.position - transform.forward * 2f, transform.forward);
+                    Ray ray = new Ray(transform.position - transform.forward * 2f, transform.forward);
                     RaycastHit hit;
-                    if (projMesh.Raycast(dir, out hit, 5.0f))
+                    if (projMesh.Raycast(ray, out hit, 5.0f))
                     {
                         Vector3 normVec = this.GetMeshColliderNormal(hit);
                         DogFight.Current.CreateExplosion(0, hit.point, normVec, new Vector3(3f, 3f, 3f), this.BlastRadius, 0.0f, true);
@@ -429,14 +424,13 @@ public class Bullet : MonoBehaviour
             else if (collider.CompareTag("Dog"))
             {
                 //projectile structure mesh collider
-                float dist = 1.0f;
                 if (collider is MeshCollider)
                 {
                     MeshCollider projMesh = (MeshCollider)collider;
 
-                    Ray dir = new Ray(transform.position - transform.forward * 2f, transform.forward);
+                    Ray ray = new Ray(transform.position - transform.forward * 2f, transform.forward);
                     RaycastHit hit;
-                    if (projMesh.Raycast(dir, out hit, 5.0f))
+                    if (projMesh.Raycast(ray, out hit, 5.0f))
                     {
                         Vector3 normVec = this.GetMeshColliderNormal(hit);
                         DogFight.Current.CreateExplosion(0, hit.point, normVec, new Vector3(3f, 3f, 3f), this.BlastRadius, 0.0f, true);
@@ -451,7 +445,7 @@ public class Bullet : MonoBehaviour
             List<Level.NearObjectStruct> near = Level.CurrentLevel.GetNearObjects(collider.transform.position, BlastRadius);
             foreach (Level.NearObjectStruct n in near)
             {
-                int dmg = Mathf.RoundToInt((float)Damage * (1 - n.dist / BlastRadius));
+                int dmg = Mathf.RoundToInt(Damage * (1 - n.dist / BlastRadius));
                 if (n.isDogCont)
                 {
                     DogController cont = n.obj.GetComponent<DogController>();
