@@ -45,7 +45,7 @@ public class LevelGUI : MonoBehaviour
 	public GUI_Score guiScore;
 	private bool hasTeamsText = false;
 
-	private SortedList<int,Vector2> levToches = new SortedList<int, Vector2>();
+	private SortedList<int,Vector2> levelTouches = new SortedList<int, Vector2>();
 	public Rect levelTouchRect = new Rect(0.5f, 0.5f, 1.0f, 1.0f);
 	private Rect levelTouchDrawRect = new Rect();
 	
@@ -370,7 +370,7 @@ public class LevelGUI : MonoBehaviour
 					if(levelTouchDrawRect.Contains(touch.position))
 					{
 						// Add this touch
-						levToches[touch.fingerId] = touch.position;
+						levelTouches[touch.fingerId] = touch.position;
 
 						// Set touch start time
 						swipeStartTime = Time.time;
@@ -379,14 +379,14 @@ public class LevelGUI : MonoBehaviour
 				// End
 				else if(touch.phase == TouchPhase.Ended)
 				{
-					if(levToches.ContainsKey(touch.fingerId))
+					if(levelTouches.ContainsKey(touch.fingerId))
 					{
 						
 						// Check for swipe
 						if((Time.time - swipeStartTime <= swipeMaxTime)
 						   && levelTouchDrawRect.Contains(touch.position))
 						{
-							Vector3 touchStart = levToches[touch.fingerId];
+							Vector3 touchStart = levelTouches[touch.fingerId];
 							Vector3 swipeDir = new Vector3((touch.position.x - touchStart.x)/Screen.width, (touch.position.y - touchStart.y)/Screen.height);
 							
 							bool swipeLeft = (swipeDir.x < -0.15f);
@@ -412,7 +412,7 @@ public class LevelGUI : MonoBehaviour
 						}
 						
 						// Destroy the info for this touch
-						levToches.Remove(touch.fingerId);
+						levelTouches.Remove(touch.fingerId);
 					}
 				}
 			}
