@@ -56,9 +56,6 @@ public class _Menu_Calibrate : MonoBehaviour
     {
         autoRangesCheckDrawRect = GetDrawRect(autoRangesCheckRect, new Vector2(256, 64));
         rangeSliderDrawRect = GetDrawRect(rangeSliderRect, new Vector2(128, 64));
-        
-        Rect slr = rangeSliderRect;
-        slr.y += RangeLabelYAdjust;
     }
 
     void OnGUI()
