@@ -30,13 +30,13 @@ public class _Menu_CharacterSetup : MonoBehaviour
 
     void UpdateDrawRects()
     {
-        float wder = Screen.width * playerNameInputRect.width;
-        float hder = Screen.height * playerNameInputRect.height;
+        float drawWidth = Screen.width * playerNameInputRect.width;
+        float drawHeight = Screen.height * playerNameInputRect.height;
 
-        float xder = Screen.width * playerNameInputRect.x - wder * 0.5f;
-        float yder = Screen.height * playerNameInputRect.y - hder * 0.5f;
+        float drawX = Screen.width * playerNameInputRect.x - drawWidth * 0.5f;
+        float drawY = Screen.height * playerNameInputRect.y - drawHeight * 0.5f;
 
-        playerNameInputDrawRect = new Rect(xder, yder, wder, hder);
+        playerNameInputDrawRect = new Rect(drawX, drawY, drawWidth, drawHeight);
     }
     
     public void OnNextClick()
