@@ -234,8 +234,8 @@ public class _Menu_CharacterSetup : MonoBehaviour
                                 continue;
                             }
                                 
-                            Vector2 tp2 = new Vector2(touch.position.x, touch.position.y);
-                            Vector2 delta = tp2 - touchDownPos;
+                            Vector2 touchPos = new Vector2(touch.position.x, touch.position.y);
+                            Vector2 delta = touchPos - touchDownPos;
                             
                             delta = Time.deltaTime * delta * 30;
                             
