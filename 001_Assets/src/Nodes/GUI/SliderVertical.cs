@@ -104,11 +104,11 @@ public class SliderVertical : MonoBehaviour
 						{
 							
 							touchPos = touch.position;
-							float mval = (touch.position.y - backTex.transform.position.y * Screen.height)/yDiff;
-							if(mval < 0) mval = 0;
-							else if(mval > 1) mval = 1;
+							float val = (touch.position.y - backTex.transform.position.y * Screen.height)/yDiff;
+							if(val < 0) val = 0;
+							else if(val > 1) val = 1;
 							
-							value = mval;
+							value = val;
 							
 							touchValNorm = value;
 							fingerId = touch.fingerId;
