@@ -4,7 +4,6 @@ using static _Menu;
 public class _Menu_Main: MonoBehaviour {
 	
 	public _Menu_Button multiplayerButton;
-	private float reconnectInterval = 5f;
 	private float reconnectTime = 0f;
 	
 	
