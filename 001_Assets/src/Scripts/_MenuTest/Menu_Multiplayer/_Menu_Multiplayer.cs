@@ -27,8 +27,6 @@ public class _Menu_Multiplayer: MonoBehaviour {
 	
 	public GUIStyle GameListStyle = new GUIStyle();
 	
-	private List<HostData> HostDatas = new List<HostData>(); 
-	
 	
 	void SelectedGameChanged()
 	{
