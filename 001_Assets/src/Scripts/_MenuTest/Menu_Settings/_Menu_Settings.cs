@@ -85,16 +85,16 @@ public class _Menu_Settings : MonoBehaviour {
 	
 	Rect GetDrawRect(Rect srcRect, Vector2 orSize)
 	{
-		float three, four, dW, dH;
+		float x, y, dW, dH;
 		
 		float orRatio = orSize.x / orSize.y;
 		dW = Screen.width * srcRect.width;
 		dH = dW / orRatio;
 		
-		three = srcRect.x * Screen.width - dW * .5f;
-		four = srcRect.y * Screen.height - dH * .5f;
+		x = srcRect.x * Screen.width - dW * .5f;
+		y = srcRect.y * Screen.height - dH * .5f;
 		
-		Rect res = new Rect(three, four, dW, dH);
+		Rect res = new Rect(x, y, dW, dH);
 		
 		return res;
 	}
