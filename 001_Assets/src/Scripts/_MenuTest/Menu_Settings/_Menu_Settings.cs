@@ -155,8 +155,6 @@ public class _Menu_Settings : MonoBehaviour {
 		
 		float oneW = difficultyContDrawRect.width / (float)nDiff;
 		
-		float dS = (((float)Screen.width) / difficultyContDrawRect.width);
-		
 		Vector2 spacingX_Y = new Vector2(5, 0);
 		
 		for(int i = 0; i < nDiff; ++i)
