@@ -55,7 +55,7 @@ public class _Menu_Settings : MonoBehaviour {
 	private List<Rect> difficultyDrawRects = new List<Rect>();
 	private List<bool> difficultySelected = new List<bool>();
 	
-	private int nDiff = (int)AssemblyCSharp.Difficulty.DifficultyCount;
+	private int nDiff = AssemblyCSharp.Difficulty.DifficultyCount;
 	
 	public Rect difficultyLabelRect = new Rect(.5f, .36f, .37f, 1.0f);
 	public GUIStyle DifficultyCheckStyle = new GUIStyle();
