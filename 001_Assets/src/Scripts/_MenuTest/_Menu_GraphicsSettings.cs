@@ -63,7 +63,6 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 	void OnGUI()
 	{
 		Vector3 nowDrawLoc = new Vector3(.5f, settRect.y - settRect.height * .5f);
-		int i = 0;
 		
 		float itemSpacing = .02f;
 		
@@ -108,10 +107,6 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 				int selectedIndex = System.Convert.ToInt32(g.val);
 				for(int selInd = 0; selInd < g.selectValues.Count; ++selInd)
 				{
-					float curSp = 0;
-					if(selInd > 0)
-						curSp = spacingW;
-					
 					Rect oneSelectRect = new Rect(spacingW * .5f + g.drawRect.x + (selInd * (thingW + spacingW)),
 						g.drawRect.y, thingW,
 						g.drawRect.height);
@@ -133,7 +128,6 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 			}
 			
 			
-			i++;
 		}
 	}
 	
