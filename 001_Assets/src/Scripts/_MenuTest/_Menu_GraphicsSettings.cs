@@ -114,8 +114,8 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 					bool nowVal = false;
 					if(selectedIndex == selInd) nowVal = true;
 					
-					bool resetter = GUI.Toggle(oneSelectRect, nowVal, g.selectValues[selInd], SelectStyle);
-					if(resetter != nowVal && resetter == true)
+					bool isOn = GUI.Toggle(oneSelectRect, nowVal, g.selectValues[selInd], SelectStyle);
+					if(isOn != nowVal && isOn == true)
 					{
 						selectedIndex = selInd;
 						break;
