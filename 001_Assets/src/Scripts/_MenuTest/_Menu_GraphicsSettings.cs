@@ -17,11 +17,11 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 	
 	public float SelectItemSpacing = 0;
 	
-	_Menu_GraphicsSetting FindSettingByName(string nam)
+	_Menu_GraphicsSetting FindSettingByName(string settingName)
 	{
 		foreach(_Menu_GraphicsSetting g in GraphicsSettings)
 		{
-			if(g.gameObject.name == nam)
+			if(g.gameObject.name == settingName)
 			{
 				return g;
 			}
