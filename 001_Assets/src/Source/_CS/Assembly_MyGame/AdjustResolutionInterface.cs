@@ -11,7 +11,6 @@ public class AdjustResolutionSize : MonoBehaviour {
         Vector2 origSize = originalSize;
         origSize.x /= Screen.width;
         origSize.y /= Screen.height;
-        Vector3 diff = screenSize - origSize;
         float aspectOriginal = originalSize.x / originalSize.y;
         Vector2 newSize;
         if (fitWidth)
