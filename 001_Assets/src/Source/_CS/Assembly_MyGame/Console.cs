@@ -4,7 +4,6 @@ using UnityEngine;
 public class Console : MonoBehaviour {
     public bool Visible;
     private bool isVisible;
-    private float animStart;
 
     public GameObject BackgroundObject;
     public GUIText ConsoleText;
