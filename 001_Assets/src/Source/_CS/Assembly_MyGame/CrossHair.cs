@@ -22,8 +22,8 @@ public class CrossHair : MonoBehaviour
         bool isDanger = false;
         if (Physics.Raycast(fwdPos, fwd, out hit))
         {
-            Target o = hit.collider.GetComponent<Target>();
-            if (o != null)
+            Target target = hit.collider.GetComponent<Target>();
+            if (target != null)
             {
                 isDanger = true;
             }
