@@ -13,7 +13,6 @@ public class HorizontalSlider : MonoBehaviour
     private float touchValNorm;
     internal float value = 0.5f;
     private int fingerId = -1;
-    private bool prevMove;
     public float StartValue = 0.5f;
     internal float currentValue = 0.5f;
 	// Use this for initialization
