@@ -38,9 +38,9 @@ public class HorizontalSlider : MonoBehaviour
             handlePos = xSt + xDiff * currentValue;
         }
 
-        Rect handleRekt = handle.guiTexture.pixelInset;
-        handleRekt.x = handlePos;
-        handle.guiTexture.pixelInset = handleRekt;
+        Rect handleRect = handle.guiTexture.pixelInset;
+        handleRect.x = handlePos;
+        handle.guiTexture.pixelInset = handleRect;
         if (Input.touchCount > 0)
         {
             foreach (Touch t in Input.touches)

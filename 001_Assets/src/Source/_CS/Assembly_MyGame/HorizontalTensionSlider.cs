@@ -55,9 +55,9 @@ public class HorizontalTensionSlider : MonoBehaviour
         {
             handlePos = xSt + xDiff * currentValue;
         }
-        Rect handleRekt = handle.guiTexture.pixelInset;
-        handleRekt.x = handlePos;
-        handle.guiTexture.pixelInset = handleRekt;
+        Rect handleRect = handle.guiTexture.pixelInset;
+        handleRect.x = handlePos;
+        handle.guiTexture.pixelInset = handleRect;
         if (prevMove && !move)
         {
         }
