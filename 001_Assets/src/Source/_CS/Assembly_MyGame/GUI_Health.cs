@@ -14,9 +14,6 @@ public class GUI_Health : MonoBehaviour
     public float Health = 100.0f;
     public float Shield = 100.0f;
 
-    private static int checkScreenWidth = -1;
-    private static int checkScreenHeight = -1;
-
     private Rect GetDrawRect(Rect srcRect, Vector2 orSize, bool fitWidth)
     {
         float x, y, w, h;
