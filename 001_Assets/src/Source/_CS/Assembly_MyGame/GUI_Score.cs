@@ -16,8 +16,6 @@ public class GUI_Score : MonoBehaviour
 
     public GUIStyle style = new GUIStyle();
     public Vector2 textAdjust = new Vector2();
-    private int myPrevScore = int.MinValue;
-    private int enemyPrevScore = int.MinValue;
     public string scoreTextString = "<color=silver>Team: </color><b><color=lime>0</color></b><color=grey> | </color><color=silver>Enemies: </color><b><color=orange>0</color></b>";
 
     private Rect GetDrawRect(Rect srcRect, Vector2 orSize, bool fitWidth, TextAnchor cAnchor)
