@@ -26,8 +26,8 @@ public class GUI_Health : MonoBehaviour
             if (anchor == TextAnchor.UpperLeft)
             {
                 float aspectInv = sSize.x / sSize.y;
-                x = srcRect.x * (float)sSize.x;
-                y = srcRect.y * (float)aspectInv * sSize.y;
+                x = srcRect.x * sSize.x;
+                y = srcRect.y * aspectInv * sSize.y;
             }
             else
             {

@@ -30,13 +30,13 @@ public class GUI_Score : MonoBehaviour
             if (cAnchor == TextAnchor.UpperLeft)
             {
                 float aspectInv = sSize.x / sSize.y;
-                x = srcRect.x * (float)sSize.x;
-                y = srcRect.y * (float)aspectInv * sSize.y;
+                x = srcRect.x * sSize.x;
+                y = srcRect.y * aspectInv * sSize.y;
             }
             else if (cAnchor == TextAnchor.LowerLeft)
             {
                 float aspectInv = sSize.y / sSize.x;
-                x = srcRect.x * (float)sSize.x * aspectInv;
+                x = srcRect.x * sSize.x * aspectInv;
                 y = srcRect.y * sSize.y;
                 y -= h;
             }
