@@ -45,8 +45,7 @@ public class GUI_Health : MonoBehaviour
         }
 
 
-        Rect drawRect = new Rect(x, y, w, h);
-        return drawRect;
+        return new Rect(x, y, w, h);
     }
 
     void OnGUI()

@@ -56,8 +56,7 @@ public class GUI_Score : MonoBehaviour
         }
 
 
-        Rect drawRect = new Rect(x, y, w, h);
-        return drawRect;
+        return new Rect(x, y, w, h);
     }
 
     void OnGUI()
