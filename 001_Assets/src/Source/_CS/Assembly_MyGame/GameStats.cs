@@ -82,10 +82,10 @@ public class GameStats : MonoBehaviour
     {
         playerStats.Clear();
 
-        XmlDocument dome = new XmlDocument();
-        dome.XmlResolver = null;
-        dome.LoadXml(gsXML);
-        XmlNode xn = dome.FirstChild;
+        XmlDocument doc = new XmlDocument();
+        doc.XmlResolver = null;
+        doc.LoadXml(gsXML);
+        XmlNode xn = doc.FirstChild;
         string name = xn["name"].InnerText;
         string level = xn["level"].InnerText;
         string type = xn["type"].InnerText;
