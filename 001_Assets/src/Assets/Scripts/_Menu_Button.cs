@@ -213,11 +213,11 @@ public class _Menu_Button : MonoBehaviour
                     _Menu.MenuManager.Release();
                 
                     int level = 0;
-                    double ld;
+                    double parsedLevel;
                     
-                    if (double.TryParse(MenuButtonActionParameter, NumberStyles.Integer, CultureInfo.CurrentCulture.NumberFormat, out ld))
+                    if (double.TryParse(MenuButtonActionParameter, NumberStyles.Integer, CultureInfo.CurrentCulture.NumberFormat, out parsedLevel))
                     {
-                        level = Convert.ToInt32(ld);
+                        level = Convert.ToInt32(parsedLevel);
                     
                         if (DogFight.Current != null)
                         {
