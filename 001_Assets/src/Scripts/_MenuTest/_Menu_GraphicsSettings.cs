@@ -17,11 +17,11 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 	
 	public float SelectItemSpacing = 0;
 	
-	_Menu_GraphicsSetting FindSettingByName(string nam)
+	_Menu_GraphicsSetting FindSettingByName(string settingName)
 	{
 		foreach(_Menu_GraphicsSetting g in GraphicsSettings)
 		{
-			if(g.gameObject.name == nam)
+			if(g.gameObject.name == settingName)
 			{
 				return g;
 			}
@@ -63,7 +63,6 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 	void OnGUI()
 	{
 		Vector3 nowDrawLoc = new Vector3(.5f, settRect.y - settRect.height * .5f);
-		int i = 0;
 		
 		float itemSpacing = .02f;
 		
@@ -108,10 +107,6 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 				int selectedIndex = System.Convert.ToInt32(g.val);
 				for(int selInd = 0; selInd < g.selectValues.Count; ++selInd)
 				{
-					float curSp = 0;
-					if(selInd > 0)
-						curSp = spacingW;
-					
 					Rect oneSelectRect = new Rect(spacingW * .5f + g.drawRect.x + (selInd * (thingW + spacingW)),
 						g.drawRect.y, thingW,
 						g.drawRect.height);
@@ -119,8 +114,8 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 					bool nowVal = false;
 					if(selectedIndex == selInd) nowVal = true;
 					
-					bool resetter = GUI.Toggle(oneSelectRect, nowVal, g.selectValues[selInd], SelectStyle);
-					if(resetter != nowVal && resetter == true)
+					bool isOn = GUI.Toggle(oneSelectRect, nowVal, g.selectValues[selInd], SelectStyle);
+					if(isOn != nowVal && isOn == true)
 					{
 						selectedIndex = selInd;
 						break;
@@ -133,7 +128,6 @@ public class _Menu_GraphicsSettings: MonoBehaviour {
 			}
 			
 			
-			i++;
 		}
 	}
 	

@@ -55,7 +55,7 @@ public class _Menu_Settings : MonoBehaviour {
 	private List<Rect> difficultyDrawRects = new List<Rect>();
 	private List<bool> difficultySelected = new List<bool>();
 	
-	private int nDiff = (int)AssemblyCSharp.Difficulty.DifficultyCount;
+	private int nDiff = AssemblyCSharp.Difficulty.DifficultyCount;
 	
 	public Rect difficultyLabelRect = new Rect(.5f, .36f, .37f, 1.0f);
 	public GUIStyle DifficultyCheckStyle = new GUIStyle();
@@ -85,16 +85,16 @@ public class _Menu_Settings : MonoBehaviour {
 	
 	Rect GetDrawRect(Rect srcRect, Vector2 orSize)
 	{
-		float three, four, dW, dH;
+		float x, y, dW, dH;
 		
 		float orRatio = orSize.x / orSize.y;
 		dW = Screen.width * srcRect.width;
 		dH = dW / orRatio;
 		
-		three = srcRect.x * Screen.width - dW * .5f;
-		four = srcRect.y * Screen.height - dH * .5f;
+		x = srcRect.x * Screen.width - dW * .5f;
+		y = srcRect.y * Screen.height - dH * .5f;
 		
-		Rect res = new Rect(three, four, dW, dH);
+		Rect res = new Rect(x, y, dW, dH);
 		
 		return res;
 	}
@@ -154,8 +154,6 @@ public class _Menu_Settings : MonoBehaviour {
 		difficultyContDrawRect = GetDrawRect(difficultyRect, difficultyTextureSize);
 		
 		float oneW = difficultyContDrawRect.width / (float)nDiff;
-		
-		float dS = (((float)Screen.width) / difficultyContDrawRect.width);
 		
 		Vector2 spacingX_Y = new Vector2(5, 0);
 		

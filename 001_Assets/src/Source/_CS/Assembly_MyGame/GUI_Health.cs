@@ -14,9 +14,6 @@ public class GUI_Health : MonoBehaviour
     public float Health = 100.0f;
     public float Shield = 100.0f;
 
-    private static int checkScreenWidth = -1;
-    private static int checkScreenHeight = -1;
-
     private Rect GetDrawRect(Rect srcRect, Vector2 orSize, bool fitWidth)
     {
         float x, y, w, h;
@@ -29,8 +26,8 @@ public class GUI_Health : MonoBehaviour
             if (anchor == TextAnchor.UpperLeft)
             {
                 float aspectInv = sSize.x / sSize.y;
-                x = srcRect.x * (float)sSize.x;
-                y = srcRect.y * (float)aspectInv * sSize.y;
+                x = srcRect.x * sSize.x;
+                y = srcRect.y * aspectInv * sSize.y;
             }
             else
             {
@@ -48,8 +45,7 @@ public class GUI_Health : MonoBehaviour
         }
 
 
-        Rect drawRect = new Rect(x, y, w, h);
-        return drawRect;
+        return new Rect(x, y, w, h);
     }
 
     void OnGUI()

@@ -16,8 +16,6 @@ public class GUI_Score : MonoBehaviour
 
     public GUIStyle style = new GUIStyle();
     public Vector2 textAdjust = new Vector2();
-    private int myPrevScore = int.MinValue;
-    private int enemyPrevScore = int.MinValue;
     public string scoreTextString = "<color=silver>Team: </color><b><color=lime>0</color></b><color=grey> | </color><color=silver>Enemies: </color><b><color=orange>0</color></b>";
 
     private Rect GetDrawRect(Rect srcRect, Vector2 orSize, bool fitWidth, TextAnchor cAnchor)
@@ -32,13 +30,13 @@ public class GUI_Score : MonoBehaviour
             if (cAnchor == TextAnchor.UpperLeft)
             {
                 float aspectInv = sSize.x / sSize.y;
-                x = srcRect.x * (float)sSize.x;
-                y = srcRect.y * (float)aspectInv * sSize.y;
+                x = srcRect.x * sSize.x;
+                y = srcRect.y * aspectInv * sSize.y;
             }
             else if (cAnchor == TextAnchor.LowerLeft)
             {
                 float aspectInv = sSize.y / sSize.x;
-                x = srcRect.x * (float)sSize.x * aspectInv;
+                x = srcRect.x * sSize.x * aspectInv;
                 y = srcRect.y * sSize.y;
                 y -= h;
             }
@@ -58,8 +56,7 @@ public class GUI_Score : MonoBehaviour
         }
 
 
-        Rect drawRect = new Rect(x, y, w, h);
-        return drawRect;
+        return new Rect(x, y, w, h);
     }
 
     void OnGUI()

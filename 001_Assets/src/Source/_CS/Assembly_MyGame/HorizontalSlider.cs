@@ -13,7 +13,6 @@ public class HorizontalSlider : MonoBehaviour
     private float touchValNorm;
     internal float value = 0.5f;
     private int fingerId = -1;
-    private bool prevMove;
     public float StartValue = 0.5f;
     internal float currentValue = 0.5f;
 	// Use this for initialization
@@ -39,9 +38,9 @@ public class HorizontalSlider : MonoBehaviour
             handlePos = xSt + xDiff * currentValue;
         }
 
-        Rect handleRekt = handle.guiTexture.pixelInset;
-        handleRekt.x = handlePos;
-        handle.guiTexture.pixelInset = handleRekt;
+        Rect handleRect = handle.guiTexture.pixelInset;
+        handleRect.x = handlePos;
+        handle.guiTexture.pixelInset = handleRect;
         if (Input.touchCount > 0)
         {
             foreach (Touch t in Input.touches)
