@@ -229,9 +229,6 @@ namespace UnityEngine
 
 	public class Collision { }
 
-	// Unity's network host list entry (no networking in the stand-in).
-	public class HostData { }
-
 	public static class Physics
 	{
 		// No geometry exists: rays hit nothing.
