@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using System.Threading;
 using System.Xml.Serialization;
 using Pixel.Server.Utils;
 
