@@ -127,7 +127,7 @@ namespace Tests
         [Fact]
         public void Weapons_InventoryNextWeaponFireIntervalAndEmptyGunDropped()
         {
-            LevelScene s = LevelScene.Start(1, 0);
+            LevelScene s = LevelScene.Start(1, 1);
             Func<string> gun = () => s.Player._jetpack.Guns[0].GunName;
             Assert.Equal("Gun_00", gun());
             s.Player.AddGunToInventory(1, 4);
@@ -177,6 +177,17 @@ namespace Tests
             laser.MeshObject = LevelScene.Obj("_Mesh", laser.gameObject);
             laser.Visible = true;
             Assert.True(laser.gameObject.active);
+
+            // a rocket that hits a wall where a bot is: the bot its blast kills counts for the shooter's team
+            DogController bot = s.Teams[1].ActivePlayers[0];
+            Bullet rocket = Shoot(s, s.Player);
+            rocket.BlastRadius = 5;
+            bot.Health = 5;
+            Collider wall = LevelScene.Add<SphereCollider>("Wall", null);
+            wall.transform.position = bot.rigidbody.position;
+            LevelScene.Call(rocket, "OnTriggerEnter", wall);
+            Assert.True(bot.Health <= 0);
+            Assert.Equal(1, s.Teams[0].Score);
         }
 
         [Fact]

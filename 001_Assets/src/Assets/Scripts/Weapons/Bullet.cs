@@ -449,7 +449,7 @@ public class Bullet : MonoBehaviour
                 if (n.isDogCont)
                 {
                     DogController cont = n.obj.GetComponent<DogController>();
-                    cont.Hit(null, dmg);
+                    cont.Hit(cont != ownerDogController ? this : null, dmg);
                 }
                 else
                 {

@@ -276,7 +276,7 @@ public class ProjectileShrapnel : MonoBehaviour
                 if (n.isDogCont)
                 {
                     DogController cont = n.obj.GetComponent<DogController>();
-                    cont.Hit(null, dmg);
+                    cont.Hit(cont != ownerDogCont ? this : null, dmg);
                 }
                 else
                 {
